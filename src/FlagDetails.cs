@@ -1,0 +1,8 @@
+using UnityEngine;
+
+
+[CreateAssetMenu(fileName = "FlagDetails", menuName = "Nuclear Reaction/FlagInfo")]
+public class FlagDetails : ScriptableObject
+{
+    public FlagClass[] flags;
+}

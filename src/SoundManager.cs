@@ -1,0 +1,9 @@
+using UnityEngine;
+using DarkTonic.MasterAudio;
+
+/// <summary>
+/// Holds no behaviour.
+/// </summary>
+public class SoundManager : MonoBehaviour
+{
+}
