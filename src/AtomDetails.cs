@@ -33,3 +33,23 @@ public class AtomDetails : ScriptableObject
 
 	public float atomPriceUSD;
 }
+
+[System.Serializable]
+public class ParticleSystemColor
+{
+    public bool hasTrail;
+    public Gradient trailColor;
+    public ParticleColor[] particleColor;
+
+    /// <summary>
+    /// Colours for one child particle system, matched by position.
+    /// </summary>
+    [System.Serializable]
+    public class ParticleColor
+    {
+        public bool changeColorOverLifetime;
+        public Gradient colorOverLifetime;
+        public bool changeStartColor;
+        public Color startColor;
+    }
+}

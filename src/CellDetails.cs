@@ -22,3 +22,18 @@ public class CellDetails : ScriptableObject {
 
     public float atomsInternalMoveSpeed = 1f;
 }
+
+[System.Serializable]
+public class CellTransforms
+{
+    public float x;
+    public float y;
+    public float z;
+}
+
+[System.Serializable]
+public class ShakeEffect
+{
+    public float shakeAmount;
+    public int skipShake;
+}

@@ -6,3 +6,11 @@ public class FlagDetails : ScriptableObject
 {
     public FlagClass[] flags;
 }
+
+[System.Serializable]
+public class FlagClass
+{
+    public string flagName;
+    public string flagCountryCode;
+    public Sprite flagSprite;
+}

@@ -9,3 +9,30 @@ public class MessagingDetails : ScriptableObject
     public MessageClass[] messageObjects;
     public EmoticonClass[] emoticonObjects;
 }
+
+[System.Serializable]
+public class MessageClass
+{
+    public enum MessageTypeEnum
+    {
+        Laugh,
+        Angry,
+        Consufed,
+        DYKTW,
+        Bye,
+        Happy,
+        Gibbrish,
+        Crazy,
+        Pissed
+    }
+
+    public string playerMessage;
+    public MessageTypeEnum messageType;
+}
+
+[System.Serializable]
+public class EmoticonClass
+{
+    public Sprite emoticonImage;
+    public GameObject emoticonGameObject;
+}

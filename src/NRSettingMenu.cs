@@ -152,7 +152,7 @@ public class NRSettingMenu : MonoBehaviour {
             IsMusicActive = true;
             MusicActive();
         }
-        AnalyticsManager.Instance().SFXToggle(IsMusicActive);
+        AnalyticsManager.Instance().MusicToggle(IsMusicActive);
     }
 
     private void SFXActive() {

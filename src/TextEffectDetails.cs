@@ -123,3 +123,40 @@ public class TextEffectDetails : ScriptableObject
         }
     }
 }
+
+public enum AchievementEnum
+{
+    Multiburst,
+    Reaction,
+    Capture
+}
+
+[System.Serializable]
+public class AchievementType
+{
+    /// <summary>
+    /// Tiers in ascending achievementValue.
+    /// </summary>
+    public AchivementInfo[] achivementInfo;
+}
+
+[System.Serializable]
+public class AchivementInfo
+{
+    public enum AchievementSound
+    {
+        Low,
+        Medium,
+        High
+    }
+
+    public string achievementName;
+    public int achievementValue;
+    public int achievementDisplayValue;
+    public Color textColor;
+    public bool achievementHasColor;
+    public bool achievementHasPanel;
+    public bool achievementHasParticleEffect;
+    public Gradient particleSystemColor;
+    public AchievementSound AchievementSoundLevel;
+}

@@ -1334,12 +1334,12 @@ namespace NuclearReaction
 						break;
 
 					case CurrentOpenPanel.Messenger:
-						UIManager.HideUiElement("MessagingPanel", "EndGame");
+						UIManager.HideUiElement("MessagingPanel", "Gameplay");
 						StartCoroutine(DelayChangeValue(CurrentOpenPanel.GameOver, 0.25f));
 						break;
 
 					case CurrentOpenPanel.Emoticon:
-						UIManager.HideUiElement("SmileyPanel", "EndGame");
+						UIManager.HideUiElement("SmileyPanel", "Gameplay");
 						StartCoroutine(DelayChangeValue(CurrentOpenPanel.GameOver, 0.25f));
 						break;
 
