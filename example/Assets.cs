@@ -1,7 +1,6 @@
 // The host's part, standing in for the Unity player's assets: the ScriptableObjects filled from
 // src/Data/*.json, blank art, the prefabs, and small builders the scenes share.
 using System;
-using System.Collections.Generic;
 using System.IO;
 using DoozyUI;
 using Newtonsoft.Json.Linq;
@@ -45,22 +44,12 @@ public static class Assets
 
     static void MakeAll()
     {
-        JObject game = JObject.Parse(File.ReadAllText(DataPath("GameDetails.json")));
-        gameDetails = Load<GameDetails>(null);
-        gameDetails.playerDetails = Players(game);
-        JsonUtility.FromJsonOverwrite(game.ToString(), gameDetails);
+        gameDetails = Load<GameDetails>("GameDetails.json");
         cellDetails = Load<CellDetails>("CellDetails.json");
         textEffectDetails = Load<TextEffectDetails>("TextEffectDetails.json");
         messagingDetails = Load<MessagingDetails>("MessagingDetails.json");
         flagDetails = Load<FlagDetails>("FlagDetails.json");
-        JObject boards = JObject.Parse(File.ReadAllText(DataPath("BoardTemplates.json")));
-        List<List<GamePlayerDetials>> boardPlayers = new List<List<GamePlayerDetials>>();
-        foreach (JObject board in boards["boardDetails"])
-        {
-            boardPlayers.Add(Players(board));
-        }
-        boardTemplates = Load<BoardTemplates>(null);
-        JsonUtility.FromJsonOverwrite(boards.ToString(), boardTemplates);
+        boardTemplates = Load<BoardTemplates>("BoardTemplates.json");
         avatarDetails = Load<AvatarDetails>(null);
         playerDetails = Load<PlayerDetails>(null);
         colorDetails = Load<ColorDetails>(null);
@@ -81,7 +70,6 @@ public static class Assets
         for (int i = 0; i < boardTemplates.boardDetails.Length; i++)
         {
             boardTemplates.boardDetails[i].gameDetails = gameDetails;
-            boardTemplates.boardDetails[i].playerDetails = boardPlayers[i];
         }
         foreach (FlagClass flag in flagDetails.flags)
         {
@@ -119,19 +107,6 @@ public static class Assets
             JsonUtility.FromJsonOverwrite(File.ReadAllText(DataPath(file)), asset);
         }
         return asset;
-    }
-
-    // The JsonUtility stand-in cannot make a GamePlayerDetials (it has no parameterless constructor),
-    // so the players are taken out of the JSON here and made with the game's own constructor.
-    static List<GamePlayerDetials> Players(JObject holder)
-    {
-        List<GamePlayerDetials> players = new List<GamePlayerDetials>();
-        foreach (JToken p in holder["playerDetails"])
-        {
-            players.Add(new GamePlayerDetials((int)p["playerId"], (string)p["playerName"], (int)p["playerColor"], (int)p["atomType"], (int)p["playerAvatar"], (int)p["playerCountryCode"], (int)p["turnNumber"]));
-        }
-        holder.Remove("playerDetails");
-        return players;
     }
 
     // An atom: NRAtomController, a TrailRenderer and one child particle system (one particleColor

@@ -20,9 +20,11 @@ public static class MainMenuScene
         camera.gameObject.tag = "MainCamera";
         camera.backgroundColor = new Color32(7, 28, 52, 255);
 
-        GameObject controller = new GameObject("GameController", typeof(NRMenuManager), typeof(OnlineMultiplayerManager), typeof(NRSettingMenu), typeof(Purchaser));
+        GameObject controller = new GameObject("GameController", typeof(NRMenuManager), typeof(OnlineMultiplayerManager), typeof(NRSettingMenu), typeof(Purchaser), typeof(LocalMultiplayer));
         controller.tag = "GameController";
         NRMenuManager menu = controller.GetComponent<NRMenuManager>();
+        // The back key's table starts on the main menu, as the shown MainMenu panel sets it.
+        NRMenuManager.currentMenuPosition = NRMenuManager.CurrentOpenPanel.MainMenu;
         OnlineMultiplayerManager online = controller.GetComponent<OnlineMultiplayerManager>();
         NRSettingMenu settings = controller.GetComponent<NRSettingMenu>();
         Purchaser purchaser = controller.GetComponent<Purchaser>();
@@ -239,11 +241,12 @@ public static class MainMenuScene
     }
 
     // Local games: a count dropdown and four player panels (name field and colour dropdown), wired to
-    // LocalMultiplayer's handlers as in the inspector.
+    // LocalMultiplayer's handlers as in the inspector. LocalMultiplayer sits on the controller (the
+    // button that opens the panel tells it), so its Start has run before the panel opens.
     static void BuildLocalMultiplayer(Transform canvas, NRMenuManager menu, Button localButton)
     {
-        GameObject panel = Panel(canvas, "LocalMultiplayerPanel", "LocalMultiplayerPanel", typeof(RectTransform), typeof(LocalMultiplayer));
-        LocalMultiplayer local = panel.GetComponent<LocalMultiplayer>();
+        GameObject panel = Panel(canvas, "LocalMultiplayerPanel", "LocalMultiplayerPanel", typeof(RectTransform));
+        LocalMultiplayer local = menu.GetComponent<LocalMultiplayer>();
         local.gameDetails = Assets.gameDetails;
         local.playerDetails = Assets.playerDetails;
 

@@ -223,6 +223,7 @@ public class LocalMultiplayer : MonoBehaviour
     public void StartGame()
     {
         gameDetails.gameType = GameDetails.GameType.LocalMultiplayer;
+        gameDetails.totalPlayerCount = totalPlayerNumber;
         // Cleared first so that starting again does not add players on top of the previous list.
         gameDetails.playerDetails.Clear();
 

@@ -49,12 +49,12 @@ public class MultiplayerSearchTesting : MonoBehaviour
     }
 
     /// <summary>
-    /// Resends the packet reliably to playerID every 0.5 s for as long as playerMessageRecieved
-    /// stays true. The wait comes before each send.
+    /// Resends the packet reliably to playerID every 0.5 s until playerMessageRecieved turns
+    /// true. The wait comes before each send.
     /// </summary>
     IEnumerator SendMessageUntilConfirmationRecieved(byte[] data, string playerID)
     {
-        while (playerMessageRecieved)
+        while (!playerMessageRecieved)
         {
             yield return new WaitForSeconds(0.5f);
             GooglePlayRTM.Instance.SendDataToPlayers(data, GP_RTM_PackageType.RELIABLE, playerID);

@@ -134,6 +134,7 @@ public class NRMenuManager : MonoBehaviour {
     private void Start() {
         mainCamera = Camera.main;
         SetPlayerInfo();
+        CheckInternetConnection();
         if (FirstTimeLauched)
             StartCoroutine(FirstTimeLaunchSettigns());
         else
