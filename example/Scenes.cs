@@ -108,6 +108,7 @@ public static class Scenes
         GameObject controller = new GameObject("GameController", typeof(NRGameController), typeof(ScreenshotManager), typeof(PlayerInfoManager), typeof(MessageController));
         controller.tag = "GameController";
         NRGameController game = controller.GetComponent<NRGameController>();
+        NRGameController.currentMenuPosition = NRGameController.CurrentOpenPanel.Gameplay;
         ScreenshotManager screenshots = controller.GetComponent<ScreenshotManager>();
         game.screenshotManager = screenshots;
         game.messagingDetails = Assets.messagingDetails;
@@ -130,6 +131,9 @@ public static class Scenes
         {
             game.playerPanels[i] = Assets.PlayerPanel(gameplay, i + 1);
             game.messageButtonGO[i] = game.playerPanels[i].messagingButton.gameObject;
+            // As a designer wires it: the own (first) panel's button opens the messages, the others' the emoticons.
+            int panelOpened = (int)(i == 0 ? NRGameController.CurrentOpenPanel.Messenger : NRGameController.CurrentOpenPanel.Emoticon);
+            game.playerPanels[i].messagingButton.OnClick.AddListener(() => game.SetCurrentPanel(panelOpened));
             game.popupText[i] = Assets.Element(gameplay, "PopupText" + (i + 1), "Gameplay", false, typeof(RectTransform), typeof(TextMeshProUGUI)).GetComponent<TextMeshProUGUI>();
         }
         game.emojiPositions = new[] { new Vector3(-400, -850, 0), new Vector3(400, -850, 0), new Vector3(-400, 850, 0), new Vector3(400, 850, 0) };

@@ -137,6 +137,9 @@ public class GameSparksManager : MonoBehaviour
         }
 
         AnalyticsManager.Instance().SearchFound((int)(Time.time - searchStartTime), gameDetails.gameType, gameDetails.totalPlayerCount);
+        OnlineMultiplayerManager onlineMultiplayerManager = FindController<OnlineMultiplayerManager>();
+        if (onlineMultiplayerManager != null)
+            onlineMultiplayerManager.ShowOpponents();
 
         gameSparksRTUnity = gameObject.AddComponent<GameSparksRTUnity>();
         gameSparksRTUnity.Configure(message, PlayerConnected, PlayerDisconnected, RTReady, PacketReceived);

@@ -162,6 +162,7 @@ public class OnlineMultiplayerManager : MonoBehaviour {
         StartCoroutine(timmerCoroutine);
 
         colorDetails.SelectColor(playerDetails.PlayerColor);
+        playerAvatar.SetPanel(playerDetails.PlayerName, avatarDetails.avatarSprite[playerDetails.AvatarNumber]);
     }
 
     /// <summary>
@@ -182,7 +183,20 @@ public class OnlineMultiplayerManager : MonoBehaviour {
     }
     
     private void ReturnToMainMenu() {
-        LeaveCurrentRoom();
+        LeaveLobby();
+    }
+
+    /// <summary>
+    /// Shows the matched opponents in the lobby's panels, in the order they joined.
+    /// </summary>
+    internal void ShowOpponents() {
+        int panel = 0;
+        foreach (GamePlayerDetials player in gameDetails.playerDetails) {
+            if (player.playerId != gameDetails.myID) {
+                opponentsAvatar[panel].SetPanel(player.playerName, avatarDetails.avatarSprite[player.playerAvatar]);
+                opponentsAvatar[panel++].EnableAvatar();
+            }
+        }
     }
 
     #endregion //Find Players
@@ -301,6 +315,7 @@ public class OnlineMultiplayerManager : MonoBehaviour {
         StartCoroutine(timmerCoroutine);
 
         colorDetails.SelectColor(playerDetails.PlayerColor);
+        playerAvatar.SetPanel(playerDetails.PlayerName, avatarDetails.avatarSprite[playerDetails.AvatarNumber]);
     }
 
     #endregion //Play with Friends

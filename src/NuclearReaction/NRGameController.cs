@@ -1335,12 +1335,12 @@ namespace NuclearReaction
 
 					case CurrentOpenPanel.Messenger:
 						UIManager.HideUiElement("MessagingPanel", "Gameplay");
-						StartCoroutine(DelayChangeValue(CurrentOpenPanel.GameOver, 0.25f));
+						StartCoroutine(DelayChangeValue(CurrentOpenPanel.Gameplay, 0.25f));
 						break;
 
 					case CurrentOpenPanel.Emoticon:
 						UIManager.HideUiElement("SmileyPanel", "Gameplay");
-						StartCoroutine(DelayChangeValue(CurrentOpenPanel.GameOver, 0.25f));
+						StartCoroutine(DelayChangeValue(CurrentOpenPanel.Gameplay, 0.25f));
 						break;
 
 					default:
