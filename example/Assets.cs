@@ -12,7 +12,7 @@ using UnityEngine.UI;
 
 public static class Assets
 {
-    public static GameDetails gameDetails;
+    public static GameDetails gameDetails, tutorialGameDetails;
     public static CellDetails cellDetails;
     public static AtomDetails[] atomDetails;
     public static TextEffectDetails textEffectDetails;
@@ -71,6 +71,9 @@ public static class Assets
         {
             boardTemplates.boardDetails[i].gameDetails = gameDetails;
         }
+        // The tutorial's own match details hold the presets' players, whom its banners name.
+        tutorialGameDetails = Load<GameDetails>("GameDetails.json");
+        tutorialGameDetails.playerDetails = boardTemplates.boardDetails[0].playerDetails;
         foreach (FlagClass flag in flagDetails.flags)
         {
             flag.flagSprite = new Sprite { name = flag.flagName };

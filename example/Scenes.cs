@@ -55,7 +55,7 @@ public static class Scenes
         NRGameBoardManager board = controller.GetComponent<NRGameBoardManager>();
         board.boardTempDetail = Assets.boardTemplates;
         board.cellDetails = Assets.cellDetails;
-        board.gameDetails = Assets.gameDetails;
+        board.gameDetails = Assets.tutorialGameDetails;
         board.flagDetails = Assets.flagDetails;
         board.avatarDetails = Assets.avatarDetails;
         board.playerPanels = new[] { Assets.PlayerPanel(gameplay, 1), Assets.PlayerPanel(gameplay, 2) };
