@@ -124,12 +124,6 @@ namespace GameSparks.Core
             data[key] = value;
             return this;
         }
-
-        public GSRequestData AddString(string key, string value)
-        {
-            data[key] = value;
-            return this;
-        }
     }
 
     // One TCP connection carrying JSON lines.
@@ -409,16 +403,6 @@ namespace GameSparks.Core
                         }
                     });
                 }
-                else if (kind == ".MatchNotFoundMessage")
-                {
-                    queue.Add(() =>
-                    {
-                        if (MatchNotFoundMessage.Listener != null)
-                        {
-                            MatchNotFoundMessage.Listener(new MatchNotFoundMessage());
-                        }
-                    });
-                }
             }
         }
 
@@ -542,18 +526,6 @@ namespace GameSparks.Api.Requests
         private const string DeviceIdKey = "gamesparks.deviceid";
         private readonly JObject body = new JObject { { "@class", ".DeviceAuthenticationRequest" } };
 
-        public DeviceAuthenticationRequest SetDeviceId(string deviceId)
-        {
-            body["deviceId"] = deviceId;
-            return this;
-        }
-
-        public DeviceAuthenticationRequest SetDeviceOS(string deviceOS)
-        {
-            body["deviceOS"] = deviceOS;
-            return this;
-        }
-
         public DeviceAuthenticationRequest SetDisplayName(string displayName)
         {
             body["displayName"] = displayName;
@@ -562,17 +534,14 @@ namespace GameSparks.Api.Requests
 
         public void Send(Action<AuthenticationResponse> callback)
         {
-            if (body["deviceId"] == null)
+            // Each PlayerPrefs file is one device.
+            string deviceId = UnityEngine.PlayerPrefs.GetString(DeviceIdKey, "");
+            if (deviceId.Length == 0)
             {
-                // Each PlayerPrefs file is one device.
-                string deviceId = UnityEngine.PlayerPrefs.GetString(DeviceIdKey, "");
-                if (deviceId.Length == 0)
-                {
-                    deviceId = Guid.NewGuid().ToString();
-                    UnityEngine.PlayerPrefs.SetString(DeviceIdKey, deviceId);
-                }
-                body["deviceId"] = deviceId;
+                deviceId = Guid.NewGuid().ToString();
+                UnityEngine.PlayerPrefs.SetString(DeviceIdKey, deviceId);
             }
+            body["deviceId"] = deviceId;
             GSClient.Send(body, json => new AuthenticationResponse(json), callback);
         }
     }
@@ -716,15 +685,6 @@ namespace GameSparks.Api.Messages
             public GSData ParticipantData { get; private set; }
         }
     }
-
-    public class MatchNotFoundMessage
-    {
-        public static Action<MatchNotFoundMessage> Listener { get; set; }
-
-        internal MatchNotFoundMessage()
-        {
-        }
-    }
 }
 
 namespace GameSparks.RT
@@ -734,9 +694,7 @@ namespace GameSparks.RT
         // Every packet goes over TCP, so the intent makes no difference here.
         public enum DeliveryIntent
         {
-            RELIABLE,
-            UNRELIABLE,
-            UNRELIABLE_SEQUENCED,
+            RELIABLE
         }
     }
 
