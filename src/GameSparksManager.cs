@@ -51,6 +51,11 @@ public class GameSparksManager : MonoBehaviour
         MatchFoundMessage.Listener = MatchFound;
     }
 
+    void OnDestroy()
+    {
+        GS.GameSparksAvailable -= GameSparksAvailable;
+    }
+
     private void GameSparksAvailable(bool available)
     {
         if (!available)
@@ -139,7 +144,11 @@ public class GameSparksManager : MonoBehaviour
         AnalyticsManager.Instance().SearchFound((int)(Time.time - searchStartTime), gameDetails.gameType, gameDetails.totalPlayerCount);
         OnlineMultiplayerManager onlineMultiplayerManager = FindController<OnlineMultiplayerManager>();
         if (onlineMultiplayerManager != null)
+        {
+            // The search is over: its countdown must not leave the lobby now.
+            onlineMultiplayerManager.LeaveCurrentRoom();
             onlineMultiplayerManager.ShowOpponents();
+        }
 
         gameSparksRTUnity = gameObject.AddComponent<GameSparksRTUnity>();
         gameSparksRTUnity.Configure(message, PlayerConnected, PlayerDisconnected, RTReady, PacketReceived);

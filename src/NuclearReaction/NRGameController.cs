@@ -1118,6 +1118,8 @@ namespace NuclearReaction
 
 			if (GameSparksRTUnity.Instance.ActivePeers.Count == 1)
 			{
+				// The one player still connected wins.
+				currentPlayer = gameDetails.myID;
 				OpponentLeft();
 			}
 		}
