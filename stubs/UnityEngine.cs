@@ -1539,8 +1539,6 @@ namespace UnityEngine
 
     public enum KeyCode
     {
-        None = 0,
-        Return = 13,
         Escape = 27
     }
 
@@ -1597,7 +1595,7 @@ namespace UnityEngine
             Save();
         }
 
-        public static void Save()
+        static void Save()
         {
             if (EngineHost.PrefsPath != null)
             {
