@@ -14,34 +14,10 @@ namespace TMPro
 
     public class TMP_Text : Behaviour
     {
-        [SerializeField] private string m_text = string.Empty;
-        [SerializeField] private Color m_color = Color.white;
-        [SerializeField] private float m_fontSize = 36f;
-        [SerializeField] private TextAlignmentOptions m_alignment;
-
-        public string text
-        {
-            get { return m_text; }
-            set { m_text = value; }
-        }
-
-        public Color color
-        {
-            get { return m_color; }
-            set { m_color = value; }
-        }
-
-        public float fontSize
-        {
-            get { return m_fontSize; }
-            set { m_fontSize = value; }
-        }
-
-        public TextAlignmentOptions alignment
-        {
-            get { return m_alignment; }
-            set { m_alignment = value; }
-        }
+        public string text { get; set; } = string.Empty;
+        public Color color { get; set; } = Color.white;
+        public float fontSize { get; set; } = 36f;
+        public TextAlignmentOptions alignment { get; set; }
     }
 
     // UI text (on a canvas).
@@ -59,9 +35,6 @@ namespace TMPro
         [System.Serializable]
         public class OptionData
         {
-            [SerializeField] private string m_text;
-            [SerializeField] private Sprite m_image;
-
             // For Instantiate, which copies serializable objects into new ones.
             private OptionData()
             {
@@ -69,21 +42,12 @@ namespace TMPro
 
             public OptionData(string text, Sprite image)
             {
-                m_text = text;
-                m_image = image;
+                this.text = text;
+                this.image = image;
             }
 
-            public string text
-            {
-                get { return m_text; }
-                set { m_text = value; }
-            }
-
-            public Sprite image
-            {
-                get { return m_image; }
-                set { m_image = value; }
-            }
+            public string text { get; set; }
+            public Sprite image { get; set; }
         }
 
         [System.Serializable]
@@ -133,19 +97,8 @@ namespace TMPro
         {
         }
 
-        [SerializeField] private string m_text = string.Empty;
-        [SerializeField] private SubmitEvent m_onEndEdit = new SubmitEvent();
-
         // Setting the text from code does not send onEndEdit; the host sends it after an edit.
-        public string text
-        {
-            get { return m_text; }
-            set { m_text = value; }
-        }
-
-        public SubmitEvent onEndEdit
-        {
-            get { return m_onEndEdit; }
-        }
+        public string text { get; set; } = string.Empty;
+        public SubmitEvent onEndEdit { get; } = new SubmitEvent();
     }
 }
