@@ -164,7 +164,9 @@ public static class Scenes
         GameObject screenshotPanel = Assets.Element(gameOver, "ScreenshotPanel", "EndGame", false, typeof(RectTransform));
         game.screenshotImage = Assets.Child(screenshotPanel.transform, "ScreenshotImage", typeof(RectTransform), typeof(RawImage), typeof(AspectRatioFitter)).GetComponent<RawImage>();
         Assets.Element(gameOver, "PlayRecordingButton", "EndGame", false, typeof(RectTransform), typeof(UIButton));
-        Assets.Element(gameOver, "ScreenshotButton", "EndGame", false, typeof(RectTransform), typeof(UIButton)).GetComponent<UIButton>().OnClick.AddListener(screenshots.OpenScreenshotMenu);
+        UIButton screenshotButton = Assets.Element(gameOver, "ScreenshotButton", "EndGame", false, typeof(RectTransform), typeof(UIButton)).GetComponent<UIButton>();
+        screenshotButton.OnClick.AddListener(screenshots.OpenScreenshotMenu);
+        screenshotButton.OnClick.AddListener(() => game.SetCurrentPanel((int)NRGameController.CurrentOpenPanel.SelectScreenshot));
         Assets.Element(gameOver, "ContinueButton", "EndGame", false, typeof(RectTransform), typeof(UIButton)).GetComponent<UIButton>().OnClick.AddListener(game.LoadMainMenu);
 
         // The screenshot picker (one holder per kind: burst, series, final, custom) and the share menu.
@@ -178,6 +180,7 @@ public static class Scenes
                 screenshots.SetCurrentScreenshot(number);
                 UIManager.HideUiElement("SelectScreenshotMenu", "Gameplay");
                 UIManager.ShowUiElement("ShareScreenshotMenu", "EndGame");
+                game.SetCurrentPanel((int)NRGameController.CurrentOpenPanel.ShareScreenshot);
             });
             game.screenshotDetails[i].screenshotHolder = holder.gameObject;
             game.screenshotDetails[i].screenshotSelectImage = Assets.Child(holder.transform, "Image", typeof(RectTransform), typeof(RawImage)).GetComponent<RawImage>();

@@ -90,7 +90,6 @@ public class GameSparksManager : MonoBehaviour
         GSRequestData participantData = new GSRequestData();
         participantData.AddNumber("Avatar", playerDetails.AvatarNumber);
         participantData.AddNumber("Country", playerDetails.PlayerCountryIndex);
-        participantData.AddNumber("Color", playerDetails.PlayerColor);
         participantData.AddNumber("Atom", playerDetails.SelectedAtom);
 
         MatchmakingRequest request = new MatchmakingRequest().SetMatchShortCode(matchShortCode).SetSkill(0).SetParticipantData(participantData);
@@ -150,6 +149,7 @@ public class GameSparksManager : MonoBehaviour
             onlineMultiplayerManager.ShowOpponents();
         }
 
+        LeaveMatch();
         gameSparksRTUnity = gameObject.AddComponent<GameSparksRTUnity>();
         gameSparksRTUnity.Configure(message, PlayerConnected, PlayerDisconnected, RTReady, PacketReceived);
         gameSparksRTUnity.Connect();

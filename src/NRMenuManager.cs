@@ -135,6 +135,8 @@ public class NRMenuManager : MonoBehaviour {
         mainCamera = Camera.main;
         SetPlayerInfo();
         CheckInternetConnection();
+        if (GS.Authenticated)
+            CallDeviceAuthenticated();
         if (FirstTimeLauched)
             StartCoroutine(FirstTimeLaunchSettigns());
         else

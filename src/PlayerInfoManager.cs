@@ -54,8 +54,8 @@ public class PlayerInfoManager : MonoBehaviour {
         descritionText.text = descrptionString;
         buttonText.text = buttonString;
 
-        // buttonAction is a multicast delegate that accumulates across calls. Each handler removes
-        // itself when it runs, so it fires only once.
+        // Each dialog's main button runs that dialog's action alone.
+        buttonAction = null;
         switch (option) {
             case PlayerOptions.PlayerDisconnected:
                 // For a disconnect, closing or tapping outside the dialog also ends the game, so

@@ -26,6 +26,7 @@ public class TutorialManager : MonoBehaviour
     {
         // The second argument is true while the tutorial is not yet marked completed.
         AnalyticsManager.Instance().TotalTimeSpendInTutorialSection(timeSpendInSeconds,!AnalyticsManager.TutorialCompleted);
+        AnalyticsManager.Instance().DoneTutorial();
         bl_SceneLoaderUtils.GetLoader.LoadLevel("MainMenu");
     }
 }

@@ -111,6 +111,9 @@ public class GameTests
         Play.Do("click Canvas/MainMenuButton", "wait 0.5");
         Assert.Contains("Analytics: TutorialCompleted FirstOpen=True", Play.Log.ToString());
         Assert.Equal("MainMenu", EngineHost.CurrentScene);
+        // A later visit from the main menu is not the first.
+        Play.Do("click Canvas/AvatarMenu/CloseButton", "wait 0.3", "click Canvas/MainMenu/TutorialButton", "wait 0.5", "click Canvas/MainMenuButton", "wait 0.5");
+        Assert.Contains("Analytics: TutorialCompleted FirstOpen=False", Play.Log.ToString());
     }
 
     [Fact]
@@ -251,6 +254,9 @@ public class GameTests
             Play.Do("click " + Share + button);
         }
         Play.Do("click Canvas/GameOverPanel/ScreenshotButton", "click " + select + "1", "click " + Share + "Email");
+        // The back key closes the share menu, not the game.
+        Play.Do("key Escape", "wait 0.3");
+        Assert.True(!Play.Shown("ShareScreenshotMenu") && !Play.Shown("PlayerInfoMenu"));
 
         string log = Play.Log.ToString();
         string shot = "share caption=\"Nuclear Reaction\" text=\"Check out my gameplay screenshot\" image=";

@@ -57,7 +57,7 @@ public class MenuTests
         Assert.Equal("Ann", Text(Profile + "PlayerName"));
         Assert.Equal("Avatar3 United States", Sprites(Profile + "PlayerAvatar", Profile + "PlayerFlag"));
         // No server: the online buttons stay off.
-        Assert.StartsWith("error:", Host.Execute("click " + Menu + "OnlineButton"));
+        Assert.Equal("error: OnlineButton is not interactable", Host.Execute("click " + Menu + "OnlineButton"));
 
         Click(Menu + "LikeButton", Menu + "ShareButton", Menu + "RateButton");
         Assert.True(Logged("OpenURL: https://www.facebook.com/velrevan/") && Logged("Analytics: LikeGame"));
@@ -73,9 +73,13 @@ public class MenuTests
         Play.Do("call NRMenuManager MenuDisabled", "wait 0.5");
         Assert.Equal((Color)new Color32(14, 42, 73, 255), camera.backgroundColor);
 
+        // Quit Game closed with its Close button: the next dialog's main button runs that dialog's action alone.
+        Play.Do("key Escape", "wait 0.1", "click " + Dialog + "CloseButton", "wait 0.3");
         Play.Do("click " + Menu + "ComputerButton", "wait 0.1");
         Assert.True(Play.Shown("PlayerInfoMenu") && Logged("Analytics: PlayWithComputerClicked"));
         Assert.Equal("In Developement", Text(Dialog + "Title"));
+        Play.Do("click " + Dialog + "MainButton", "wait 0.3");
+        Assert.True(!Play.Shown("PlayerInfoMenu") && !EngineHost.QuitRequested);
         Play.Do("key Escape", "wait 0.5");
         Assert.False(Play.Shown("PlayerInfoMenu"));
         Assert.Equal(Panel.MainMenu, Position);
@@ -294,8 +298,8 @@ public class MenuTests
         Play.Do("click Canvas/MessageButton", "wait 1.2");
         Assert.Equal(2, Count("GooglePlayRTM: RELIABLE data of 2 bytes"));
 
-        // The wait timer holds its running wait.
-        Assert.NotNull(typeof(NRPlayerWaitTimer).GetField("playerWaitTime", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Host.FindComponent<NRPlayerWaitTimer>()));
+        // The wait timer marks every player active.
+        Assert.Equal(new[] { true, true, true, true }, typeof(NRPlayerWaitTimer).GetField("totalActivePlayer", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(Host.FindComponent<NRPlayerWaitTimer>()));
 
         Assert.Equal(12, EngineHost.Roots.Count(r => r.GetComponent<TextMeshPro>()?.text == "@"));
         // SpawnType 1, set before the scene's first frame: TextMesh with the given font.

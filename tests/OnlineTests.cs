@@ -148,11 +148,24 @@ public class OnlineTests : IDisposable
         peer.Send(".DeviceAuthenticationRequest", "deviceId", name, "displayName", name);
         if (search)
         {
-            JObject data = new JObject { { "Avatar", 2 }, { "Country", 3 }, { "Color", 1 }, { "Atom", 0 } };
+            JObject data = new JObject { { "Avatar", 2 }, { "Country", 3 }, { "Atom", 0 } };
             peer.Send(".MatchmakingRequest", "matchShortCode", "2PlayerMatch", "matchGroup", code, "participantData", data);
             Until(() => peer.Got("2") != null, 5, name + "'s search");
         }
         return peer;
+    }
+
+    // The searcher's real-time client joins its match and tells us it is connected.
+    Peer Join(Peer searcher)
+    {
+        Until(() => searcher.Got(".MatchFoundMessage") != null, 5, "a match");
+        Peer rt = new Peer(port);
+        peers.Add(rt);
+        rt.Send(".RTJoin", "accessToken", (string)searcher.Got(".MatchFoundMessage")["accessToken"]);
+        Until(() => rt.Got(".RTPacket") != null, 10, "our GameConnected");
+        rt.Send(".RTSend", "opCode", 1);
+        Until(() => Play.Shown("GameBoard"), 10, "the board");
+        return rt;
     }
 
     [Fact]
@@ -172,11 +185,15 @@ public class OnlineTests : IDisposable
         Until(() => peer.Got("3") != null, 5, "the server's answers");
         Assert.Equal("Ann", (string)peer.Got("2")["displayName"]);
         Assert.Equal(3, (int)peer.Got("3")["scriptData"]["INFO"]["CountryID"]);
+        // A main menu that starts signed in (on a first launch sign-in ends in the tutorial) asks for the country too.
+        Assets.playerDetails.PlayerCountryIndex = 0;
+        Play.Do("load Tutorial", "load MainMenu");
+        Until(() => Assets.playerDetails.PlayerCountryIndex == 1, 5, "the account's country on a new main menu");
 
         server.Stop();
         Until(() => !GS.Available, 10, "the server's end");
         Assert.False(Interactable("OnlineButton"));
-        Play.Do("click Canvas/AvatarMenu/CloseButton", "call OnlineMultiplayerManager CheckOnline 0");
+        Play.Do("call OnlineMultiplayerManager CheckOnline 0");
         Assert.True(Play.Shown("PlayerInfoMenu"));
         Assert.Equal("Internet Connection not available", Text("Canvas/PlayerInfoMenu/Title"));
     }
@@ -293,13 +310,7 @@ public class OnlineTests : IDisposable
         SignIn();
         Peer rex = Peer("Rex", true);
         Play.Do(Search("OnlineButton"));
-        Until(() => rex.Got(".MatchFoundMessage") != null, 5, "a match");
-        Peer rt = new Peer(port);
-        peers.Add(rt);
-        rt.Send(".RTJoin", "accessToken", (string)rex.Got(".MatchFoundMessage")["accessToken"]);
-        Until(() => rt.Got(".RTPacket") != null, 10, "our GameConnected");
-        rt.Send(".RTSend", "opCode", 1);
-        Until(() => Play.Shown("GameBoard"), 10, "the board");
+        Peer rt = Join(rex);
 
         // Rex (peer 1) has turn 0: cells off the grid do nothing, his turn 0 counts.
         Turns(rt, 0, 10, 0, 0, 0, -1, 0, 0, 0);
@@ -314,6 +325,34 @@ public class OnlineTests : IDisposable
         Assert.Equal("MainMenu", EngineHost.CurrentScene);
         Until(() => rt.Got(".RTPeerDisconnect") != null, 5, "Rex told of our leave");
         Assert.Equal(".", repeated);
+    }
+
+    [Fact]
+    public void FinishedMatchIsLeftBeforeTheNextOne()
+    {
+        SignIn();
+        // We search first, so we are peer 1 and move first; Rex is peer 2. Our chain takes his last cell.
+        Play.Do(Search("OnlineButton"));
+        Peer rex = Join(Peer("Rex", true));
+        for (int turn = 0; turn < 6; turn += 2)
+        {
+            Play.Do("click Canvas/GameplayPanel/Board/" + (turn < 4 ? "0/0" : "0/1"), "wait 1");
+            Turns(rex, turn + 1, 1, 1);
+            Until(() => Play.Cell(1, 1).StartsWith((turn / 2 + 1).ToString()), 5, "Rex's turn " + (turn + 1));
+        }
+        Play.Do("click Canvas/GameplayPanel/Board/0/1", "wait 4");
+        Assert.Equal("Ann Wins!", Text("Canvas/GameOverPanel/TitlePanel/Title"));
+        Play.Do("click Canvas/GameOverPanel/ContinueButton", "wait 1");
+
+        // Kofi is peer 2 of the next match: Rex leaving the finished one does not touch him.
+        Play.Do(Search("OnlineButton"));
+        Join(Peer("Kofi", true));
+        Until(() => rex.Got(".RTPeerDisconnect") != null, 5, "the finished match left");
+        rex.Dispose();
+        Until(() => Log().Contains("RT leave peer 2"), 5, "Rex's leave");
+        Stopwatch pause = Stopwatch.StartNew();
+        Until(() => pause.ElapsedMilliseconds > 500, 5, "a pause");
+        Assert.True(Assets.gameDetails.playerDetails.Single(p => p.playerName == "Kofi").IsActive && !Play.Shown("PlayerInfoMenu"));
     }
 
     [Fact]

@@ -1192,6 +1192,7 @@ namespace NuclearReaction
 
 				case GameDetails.GameType.Online:
 				case GameDetails.GameType.PlayWithFriends:
+					GameSparksManager.Instance().LeaveMatch();
 					break;
 			}
 
