@@ -333,6 +333,7 @@ public class OnlineTests : IDisposable
         SignIn();
         // We search first, so we are peer 1 and move first; Rex is peer 2. Our chain takes his last cell.
         Play.Do(Search("OnlineButton"));
+        Until(() => Count(Log(), ".MatchmakingRequest") == 1, 5, "our search");
         Peer rex = Join(Peer("Rex", true));
         for (int turn = 0; turn < 6; turn += 2)
         {
@@ -346,6 +347,7 @@ public class OnlineTests : IDisposable
 
         // Kofi is peer 2 of the next match: Rex leaving the finished one does not touch him.
         Play.Do(Search("OnlineButton"));
+        Until(() => Count(Log(), ".MatchmakingRequest") == 3, 5, "our second search");
         Join(Peer("Kofi", true));
         Until(() => rex.Got(".RTPeerDisconnect") != null, 5, "the finished match left");
         rex.Dispose();
