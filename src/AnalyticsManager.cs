@@ -328,11 +328,14 @@ public class AnalyticsManager : MonoBehaviour
     #region HelperFunctions
     /// <summary>
     /// Concatenating the array into the log prints only its type name, not the parameter values. A
-    /// null array selects the LogEvent overload without parameters.
+    /// null array selects the LogEvent overload without parameters. Nothing is sent to Firebase
+    /// until the dependency check has reported it available.
     /// </summary>
     void LogToFirebase(string eventName, Parameter[] paramerters = null)
     {
         Debug.Log("Event Name: " + eventName + "\n Parameter: " + paramerters);
+        if (!firebaseReady)
+            return;
 
         if(paramerters!=null)
         {

@@ -92,9 +92,9 @@ public class AvatarMenu : MonoBehaviour
 		int maxCount = avatarImages.avatarSprite.Length;
 		GameObject horizontalPanel = null;
 		GameObject holder = null;
-		// Integer division gives whole rows. For example, 10 sprites give 9 avatars, 3 rows and a
-		// height of 210.
-		float totalVertialSize = (maxCount - 1) / 3 * panelVertialSize;
+		// Rows are rounded up, so a part-filled last row counts. For example, 10 sprites give 9
+		// avatars and 8 sprites give 7, both 3 rows and a height of 210.
+		float totalVertialSize = (maxCount + 1) / 3 * panelVertialSize;
 		avatarContentRect.sizeDelta = new Vector2(0, totalVertialSize);
 		// Starts at 1, so sprite 0 never gets a button.
 		for (int i = 1; i < maxCount; i++)
@@ -108,7 +108,8 @@ public class AvatarMenu : MonoBehaviour
 			holder = Instantiate(avatarHolder, horizontalPanel.transform);
 			holder.GetComponent<AvatarUpdater>().SetImage(avatarImages.avatarSprite[i], i, this);
 		}
-		for (int j = 0; j < (maxCount - 1) % 3; j++)
+		// Fills the last row up to three holders.
+		for (int j = 0; j < (3 - (maxCount - 1) % 3) % 3; j++)
 		{
 			holder = Instantiate(avatarHolder, horizontalPanel.transform);
 			// GetComponentInChildren checks the object itself first, so this deactivates the new

@@ -36,8 +36,16 @@ public class MultiplayerSearchTesting : MonoBehaviour
         byte[] data = encoding.GetBytes(message);
 
        StartCoroutine(SendMessageUntilConfirmationRecieved(data, playerID));
+        GooglePlayRTM.ActionReliableMessageSent -= MessageSendReport;
+        GooglePlayRTM.ActionReliableMessageDelivered -= MessageDeliverdReport;
         GooglePlayRTM.ActionReliableMessageSent += MessageSendReport;
         GooglePlayRTM.ActionReliableMessageDelivered += MessageDeliverdReport;
+    }
+
+    void OnDestroy()
+    {
+        GooglePlayRTM.ActionReliableMessageSent -= MessageSendReport;
+        GooglePlayRTM.ActionReliableMessageDelivered -= MessageDeliverdReport;
     }
 
     void MessageDeliverdReport(GP_RTM_ReliableMessageDeliveredResult result)

@@ -248,6 +248,8 @@ public class NRGameBoardManager : MonoBehaviour
 
     private Coroutine presetChangerCoroutine;
 
+    private Coroutine nextPhaseCoroutine;
+
     private int tempPreset;
 
     private bool presetChanged;
@@ -260,6 +262,9 @@ public class NRGameBoardManager : MonoBehaviour
     {
         if (presetCoroutine != null)
             StopCoroutine(presetCoroutine);
+        // A burst chain still running would go on bursting on the new board.
+        if (nextPhaseCoroutine != null)
+            StopCoroutine(nextPhaseCoroutine);
         // Clearing the board first means the new preset starts from an empty grid with round one
         // restored.
         StartCoroutine(RemoveAllAtoms());
@@ -471,7 +476,8 @@ public class NRGameBoardManager : MonoBehaviour
         int currentTurn = -1;
         if (hostDetailPosition != -1)
         {
-            playerTurnDict.TryGetValue(hostDetailPosition, out currentTurn);
+            if (playerTurnDict.ContainsKey(hostDetailPosition))
+                currentTurn = hostDetailPosition;
             if (currentTurn == -1)
             {
                 Debug.LogError("Player Turn Dict Didnt Return Current Turn Value");
@@ -750,7 +756,7 @@ public class NRGameBoardManager : MonoBehaviour
         {
             if (burstReady)
             {
-                StartCoroutine(NextPhase());
+                nextPhaseCoroutine = StartCoroutine(NextPhase());
             }
             StartCoroutine(CheckMovement());
         }
@@ -883,11 +889,14 @@ public class NRGameBoardManager : MonoBehaviour
         moveInProgress = false;
         roundOne = true;
         CheckGrids();
+        ChangeGridColor();
+        SetNewPlayerTimer();
         IsGameActive = true;
         // Cleared so bursts or moves queued by an interrupted chain are not replayed on the fresh
-        // board.
+        // board, and the next burst starts its chain again.
         burstLocationList.Clear();
         addAtomMovementList.Clear();
+        burstReady = true;
         yield return new WaitForSeconds(.3f);
     }
 

@@ -49,11 +49,13 @@ public class NRGoogleSerivesManager : MonoBehaviour {
         GooglePlayRTM.ActionRoomCreated -= GooglePlayRTM_ActionRoomCreated;
         //Networkin
         GooglePlayRTM.ActionDataRecieved -= OnGCDataReceived;
+        GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
+        GooglePlayRTM.ActionInvitationBoxUIClosed -= GooglePlayRTM_ActionInvitationBoxUIClosed;
+        GooglePlayRTM.ActionWatingRoomIntentClosed -= GooglePlayRTM_ActionWatingRoomIntentClosed;
     }
 
     /// <summary>
-    /// This handler is attached on every GooglePlayConnect call and never detached. Repeated
-    /// connects therefore run it once per attach.
+    /// This handler is attached by GooglePlayConnect, at most once, and detached in OnDestroy.
     /// </summary>
     void ActionConnectionResultReceived(GooglePlayConnectionResult result) {
         if (result.IsSuccess) {
@@ -78,7 +80,8 @@ public class NRGoogleSerivesManager : MonoBehaviour {
 
     public void GooglePlayConnect() {
         // The subscription is made before Connect so a result raised during the call is not
-        // missed.
+        // missed. Removing it first keeps repeated connects from attaching it twice.
+        GooglePlayConnection.ActionConnectionResultReceived -= ActionConnectionResultReceived;
         GooglePlayConnection.ActionConnectionResultReceived += ActionConnectionResultReceived;
         GooglePlayConnection.Instance.Connect();
     }
@@ -148,10 +151,12 @@ public class NRGoogleSerivesManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// The waiting-room handlers are attached on each room creation and never removed, so they add
-    /// up across rooms.
+    /// The waiting-room handlers are attached on room creation, once across rooms, and detached in
+    /// OnDestroy.
     /// </summary>
     private void GooglePlayRTM_ActionRoomCreated(GP_GamesStatusCodes obj) {
+        GooglePlayRTM.ActionInvitationBoxUIClosed -= GooglePlayRTM_ActionInvitationBoxUIClosed;
+        GooglePlayRTM.ActionWatingRoomIntentClosed -= GooglePlayRTM_ActionWatingRoomIntentClosed;
         GooglePlayRTM.ActionInvitationBoxUIClosed += GooglePlayRTM_ActionInvitationBoxUIClosed;
         GooglePlayRTM.ActionWatingRoomIntentClosed += GooglePlayRTM_ActionWatingRoomIntentClosed;
         GooglePlayRTM.Instance.ShowWaitingRoomIntent();

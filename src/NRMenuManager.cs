@@ -158,6 +158,8 @@ public class NRMenuManager : MonoBehaviour {
         // overwritten. A country code with no matching flag leaves it at 0.
         if (playerDetails.PlayerCountryIndex == 0) {
             new AccountDetailsRequest().Send((accountDetailResponse) => {
+                if (accountDetailResponse.HasErrors)
+                    return;
                 string country = accountDetailResponse.Location.Country;
                 for (int i = 0; i < flagDetials.flags.Length; i++) {
                     if (string.Equals(country, flagDetials.flags[i].flagCountryCode, System.StringComparison.Ordinal)) {
@@ -174,7 +176,7 @@ public class NRMenuManager : MonoBehaviour {
     /// Back-key handling. Each case hides the current panel, shows its parent, and records the new
     /// position only after 0.25 s.
     /// </summary>
-    private void FixedUpdate() {
+    private void Update() {
         if (Input.GetKeyUp(KeyCode.Escape)) {
             switch (currentMenuPosition) {
                 case CurrentOpenPanel.SelectColor:
@@ -245,16 +247,19 @@ public class NRMenuManager : MonoBehaviour {
 
                 case CurrentOpenPanel.PlayWithFriends:
                     DoozyUI.UIManager.HideUiElement("PlayWithFriendsMenu", "Nuclear Reaction");
+                    DoozyUI.UIManager.ShowUiElement("MainMenu", "Nuclear Reaction");
                     StartCoroutine(DelayChangeValue(CurrentOpenPanel.MainMenu, 0.25f));
                     break;
 
                 case CurrentOpenPanel.HostRoom:
                     DoozyUI.UIManager.HideUiElement("HostRoomMenu", "Nuclear Reaction");
+                    DoozyUI.UIManager.ShowUiElement("MainMenu", "Nuclear Reaction");
                     StartCoroutine(DelayChangeValue(CurrentOpenPanel.MainMenu, 0.25f));
                     break;
 
                 case CurrentOpenPanel.JoinRoom:
                     DoozyUI.UIManager.HideUiElement("JoinRoomMenu", "Nuclear Reaction");
+                    DoozyUI.UIManager.ShowUiElement("MainMenu", "Nuclear Reaction");
                     StartCoroutine(DelayChangeValue(CurrentOpenPanel.MainMenu, 0.25f));
                     break;
             }
@@ -334,17 +339,19 @@ public class NRMenuManager : MonoBehaviour {
 
     /// <summary>
     /// Fades in `steps` increments over waitTime seconds. With 0.3 s and 8 steps, that is a step
-    /// every 0.0375 s. The last lerp applied is at 7/8, so newColor is never fully reached. A call
-    /// made while a fade is running is dropped, not queued.
+    /// every 0.0375 s, the last at 8/8, so newColor is reached. A call made while a fade is
+    /// running waits for it to end.
     /// </summary>
     private IEnumerator CameraColorChange(Color32 oldColor, Color32 newColor, float waitTime, int steps) {
+        while (timerRunning)
+            yield return null;
         if (!timerRunning) {
             timerRunning = true;
             float i = 0f;
             while (i < 1f) {
                 yield return new WaitForSeconds(waitTime / steps);
-                mainCamera.backgroundColor = Color32.LerpUnclamped(oldColor, newColor, i);
                 i += (1f / steps);
+                mainCamera.backgroundColor = Color32.LerpUnclamped(oldColor, newColor, i);
             }
             timerRunning = false;
         }

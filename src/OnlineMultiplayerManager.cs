@@ -292,9 +292,8 @@ public class OnlineMultiplayerManager : MonoBehaviour {
                 }
                 break;
             case 1:
-                // Only null is rejected here, so an empty join code is still sent as the room
-                // code.
-                if (PWFCJoinRoomInputField.text != null) {
+                // An empty join code is not sent as the room code.
+                if (!string.IsNullOrEmpty(PWFCJoinRoomInputField.text)) {
                     Debug.Log("Start Game Code: " + PWFCJoinRoomInputField.text.ToString() + "\nTotal Player Count: " + gameDetails.totalPlayerCount);
                     GameSparksManager.Instance().FindPlayers(gameDetails.totalPlayerCount, PWFCJoinRoomInputField.text.ToString());
                     StartGameWithCodeCommon();

@@ -288,6 +288,7 @@ public class ScreenshotManager : MonoBehaviour
         if (screenshotExists[(takeScreenshotNumber - 1)] != -1)
         {
             screenshotTextures.Insert(screenshotExists[(takeScreenshotNumber - 1)], tempTexture);
+            Destroy(screenshotTextures[(screenshotExists[(takeScreenshotNumber - 1)] + 1)]);
             screenshotTextures.RemoveAt((screenshotExists[(takeScreenshotNumber - 1)] + 1));
         }
         else

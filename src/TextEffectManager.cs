@@ -134,6 +134,8 @@ public class TextEffectManager : MonoBehaviour
                 //Load the new achievement information from list
                 textEffectDetails.SelectAchievement(AchievementEnum.Multiburst, achievementPosition); 
                 yield return new WaitForSeconds(0.3f);
+                //Stop a banner that another replacement started during the wait
+                StopCoroutine(achievementCoroutine);
                 achievementCoroutine = ShowInGameAchievement();
                 StartCoroutine(achievementCoroutine);
             }       
@@ -206,6 +208,7 @@ public class TextEffectManager : MonoBehaviour
                 StopCoroutine(achievementCoroutine);
                 textEffectDetails.SelectAchievement(AchievementEnum.Reaction, achievementPosition);
                 yield return new WaitForSeconds(0.3f);
+                StopCoroutine(achievementCoroutine);
                 achievementCoroutine = ShowInGameAchievement();
                 StartCoroutine(achievementCoroutine);
             }

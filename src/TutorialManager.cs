@@ -13,7 +13,7 @@ public class TutorialManager : MonoBehaviour
     private void Update()
     {
         timer += Time.deltaTime;
-        timeSpendInSeconds = (int)(timer % 60);
+        timeSpendInSeconds = (int)timer;
     }
 
     //Change between previous and next button

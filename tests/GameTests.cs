@@ -111,9 +111,15 @@ public class GameTests
         Play.Do("click Canvas/MainMenuButton", "wait 0.5");
         Assert.Contains("Analytics: TutorialCompleted FirstOpen=True", Play.Log.ToString());
         Assert.Equal("MainMenu", EngineHost.CurrentScene);
-        // A later visit from the main menu is not the first.
-        Play.Do("click Canvas/AvatarMenu/CloseButton", "wait 0.3", "click Canvas/MainMenu/TutorialButton", "wait 0.5", "click Canvas/MainMenuButton", "wait 0.5");
-        Assert.Contains("Analytics: TutorialCompleted FirstOpen=False", Play.Log.ToString());
+        // A later visit from the main menu is not the first. A preset changed while a chain bursts
+        // starts clean, and the time spent counts past a minute.
+        Play.Do("click Canvas/AvatarMenu/CloseButton", "wait 0.3", "click Canvas/MainMenu/TutorialButton", "wait 2.8");
+        Assert.Equal("3R", Play.Cell(0, 1));
+        Play.Do("click Canvas/NextButton", "wait 1");
+        Assert.Equal("3B", Play.Cell(1, 2));
+        Assert.DoesNotContain("Exception", Play.Log.ToString());
+        Play.Do("wait 58", "click Canvas/MainMenuButton", "wait 0.5");
+        Assert.Contains("Analytics: TutorialCompleted FirstOpen=False TimeSpend=61", Play.Log.ToString());
     }
 
     [Fact]
@@ -217,6 +223,14 @@ public class GameTests
 
         // The mover of both is the tutorial's Alex.
         Assert.Equal("Alex/Alex", chain.Substring(0, chain.IndexOf(" is on")) + "/" + burst.Substring(0, burst.IndexOf(" is on")));
+
+        // Two higher tiers within a replacement's wait: only the newest banner shows, until its own end.
+        StartLocal("Ann", "Bob");
+        Play.Do("call TextEffectManager AddBurstAtom 2", "wait 0.02", "call TextEffectManager AddBurstAtom 3", "wait 0.26", "call TextEffectManager AddBurstAtom 4", "wait 3.96");
+        Assert.True(Play.Shown("TextEffectPanel"));
+        Assert.EndsWith("Quad Blast", Banner());
+        Play.Do("wait 0.3");
+        Assert.False(Play.Shown("TextEffectPanel"));
     }
 
     [Fact]
@@ -295,6 +309,17 @@ public class GameTests
         Play.Do("wait 0.6");
         Assert.Equal(new[] { ".", "1R", "2R", "1R", "2R" }, new[] { Play.Cell(1, 1), Play.Cell(0, 1), Play.Cell(1, 0), Play.Cell(1, 2), Play.Cell(2, 1) });
         Assert.Contains("turn: Bob B", Board());
+
+        // Quick taps: three atoms on 5/2 start three slides before a frame passes, and only the
+        // newest goes on; four on 6/4 burst it while its slide still runs.
+        Click("9/3", "5/2", "9/2", "5/2", "9/1", "5/2");
+        Play.Do("wait 1");
+        System.Reflection.FieldInfo routines = typeof(MonoBehaviour).GetField("routines", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+        Assert.Empty((System.Collections.IList)routines.GetValue(Host.Find("Canvas/GameplayPanel/Board/5/2").GetComponent<NRCellController>()));
+        Click("9/0", "6/4", "8/0", "6/4", "8/1", "6/4", "8/2", "6/4");
+        Play.Do("wait 0.6");
+        Assert.Equal(new[] { ".", "1R", "1R" }, new[] { Play.Cell(6, 4), Play.Cell(7, 4), Play.Cell(6, 5) });
+        Assert.DoesNotContain("Exception", Play.Log.ToString());
     }
 
     [Fact]

@@ -38,6 +38,7 @@ public class MenuTests
     static bool Logged(string line) => Play.Log.ToString().Contains(line);
     static int Count(string text) => Play.Log.ToString().Split('\n').Count(l => l.Contains(text));
     static Panel Position => NRMenuManager.currentMenuPosition;
+    static int Handlers(Type type, string name) => ((Delegate)type.GetField(name, BindingFlags.Static | BindingFlags.NonPublic).GetValue(null))?.GetInvocationList().Length ?? 0;
 
     [Fact]
     public void MainMenuShowsTheProfileRunsItsButtonsAndQuitsFromTheBackKey()
@@ -64,14 +65,14 @@ public class MenuTests
         Assert.True(Logged("AndroidSocialGate: share caption=\"Nuclear Reaction\" text=\"Beat me") && Logged("Analytics: ShareGame"));
         Assert.True(Logged("AndroidNativeUtility: rating page market://details?id=com.velrevan.nuclearreaction") && Logged("Analytics: RateGame"));
 
-        // The camera starts dark: MenuDisabled does nothing; MenuEnabled fades 7/8 of the way to the light colour, MenuDisabled back.
+        // The camera starts dark: MenuDisabled does nothing; MenuEnabled fades all the way to the light colour, MenuDisabled back.
         Camera camera = Camera.main;
         Play.Do("call NRMenuManager MenuDisabled", "wait 0.5");
         Assert.Equal((Color)new Color32(7, 28, 52, 255), camera.backgroundColor);
         Play.Do("call NRMenuManager MenuEnabled", "wait 0.5");
-        Assert.Equal((Color)new Color32(60, 131, 203, 255), camera.backgroundColor);
+        Assert.Equal((Color)new Color32(68, 146, 225, 255), camera.backgroundColor);
         Play.Do("call NRMenuManager MenuDisabled", "wait 0.5");
-        Assert.Equal((Color)new Color32(14, 42, 73, 255), camera.backgroundColor);
+        Assert.Equal((Color)new Color32(7, 28, 52, 255), camera.backgroundColor);
 
         // Quit Game closed with its Close button: the next dialog's main button runs that dialog's action alone.
         Play.Do("key Escape", "wait 0.1", "click " + Dialog + "CloseButton", "wait 0.3");
@@ -93,9 +94,15 @@ public class MenuTests
     [Fact]
     public void ProfileChangesAreSavedLoggedSentAndShownOnTheMainMenu()
     {
+        // Eight sprites: the grid holds avatars 1-7, three a row, the last row filled up with two blank holders.
         Play.Start();
+        Sprite[] sprites = Assets.avatarDetails.avatarSprite;
+        Assets.avatarDetails.avatarSprite = sprites.Take(8).ToArray();
         Play.Do("load MainMenu", "wait 0.5");
-        // The grid holds avatars 1-9, three a row: row 1, holder 2 is avatar 6.
+        Assets.avatarDetails.avatarSprite = sprites;
+        Assert.Equal(210, Host.Find(Avatar + "Avatars").GetComponent<RectTransform>().sizeDelta.y);
+        Assert.Equal(3, Host.Find(Avatar + "Avatars/Grid/2").transform.childCount);
+        // Row 1, holder 2 is avatar 6.
         Click(Avatar + "Avatars/Grid/1/2");
         Assert.Equal("Avatar6", Sprites(Avatar + "SelectedAvatar"));
         Assert.True(Logged("Analytics: AvatarImageModified NewImageID=6") && Logged("MasterAudio: play Click"));
@@ -269,16 +276,21 @@ public class MenuTests
         Assert.False(Logged("find match"));
         Click(panel + "ConnectButton");
         Assert.Equal("Google Connected!", Text(panel + "StatusText"));
+        Click(panel + "ConnectButton");
         Click(panel + "FriendsButton");
         Assert.True(Logged("StatusBar: Load Friends Result:  STATUS_OK"));
-        Click(panel + "AutoMatchButton");
+        Click(panel + "AutoMatchButton", panel + "AutoMatchButton");
         Assert.True(Logged("GooglePlayRTM: find match (1-2 players)") && Logged("waiting room shown and closed"));
+        // Repeated connects and rooms attach the panel's handlers once; a destroyed panel keeps none.
+        Assert.Equal((1, 1), (Handlers(typeof(GooglePlayConnection), "ActionConnectionResultReceived"), Handlers(typeof(GooglePlayRTM), "ActionWatingRoomIntentClosed")));
         Assert.Equal("GooglePlayRTM_ActionRoomConnected", Text(panel + "StatusText"));
         Click(panel + "SendDataButton");
         Assert.True(Logged("GooglePlayRTM: RELIABLE data of 20 bytes to 0 participants"));
         Click(panel + "DisconnectButton");
         Assert.Equal("Google Disconnected!", Text(panel + "StatusText"));
         Assert.True(Logged("GooglePlusAPI: default account cleared"));
+        Play.Do("load MainMenu");
+        Assert.Equal((0, 0), (Handlers(typeof(GooglePlayConnection), "ActionConnectionResultReceived"), Handlers(typeof(GooglePlayRTM), "ActionWatingRoomIntentClosed")));
     }
 
     [Fact]
@@ -329,11 +341,12 @@ public class MenuTests
         Back(Panel.EveryplayAlert);
         Assert.True(Play.Shown("SettingsMenu") && Position == Panel.Settigns);
 
-        // Friends' panels close to the main menu position; the lobby cancels the search and shows the main menu.
+        // Friends' panels close to the main menu; the lobby cancels the search and shows the main menu.
         foreach (Panel from in new[] { Panel.PlayWithFriends, Panel.HostRoom, Panel.JoinRoom })
         {
+            DoozyUI.UIManager.HideUiElement("MainMenu", "Nuclear Reaction");
             Back(from);
-            Assert.Equal(Panel.MainMenu, Position);
+            Assert.True(Play.Shown("MainMenu") && Position == Panel.MainMenu, from.ToString());
         }
         Assert.True(Logged("hide PlayWithFriendsMenu") && Logged("hide HostRoomMenu") && Logged("hide JoinRoomMenu"));
         Back(Panel.Lobby);

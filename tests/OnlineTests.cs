@@ -316,15 +316,20 @@ public class OnlineTests : IDisposable
         Turns(rt, 0, 10, 0, 0, 0, -1, 0, 0, 0);
         Until(() => Play.Cell(0, 0) != ".", 5, "Rex's turn");
         Assert.Equal(2, Count(Log(), "Turn Ignored, Cell Out Of Grid"));
-        // His turn 0 again, on our turn 1 (checked last, so that the leave runs too).
+        // His turn 2 comes early and waits for our turn 1. His turn 0 again then plays the waiting
+        // turn's cell, not its own (checked last, so that the leave runs too).
+        Turns(rt, 2, 3, 3);
+        Until(() => Count(Log(), "Turn ID Recieved") == 2, 5, "the early turn");
+        Play.Do("click Canvas/GameplayPanel/Board/9/0");
         Turns(rt, 0, 9, 5);
-        Until(() => Count(Log(), "Turn ID Recieved") == 2, 5, "the repeated turn");
-        string repeated = Play.Cell(9, 5);
+        Until(() => Count(Log(), "Turn ID Recieved") == 3, 5, "the repeated turn");
+        string repeated = Play.Cell(9, 5), waited = Play.Cell(3, 3);
 
         Play.Do("click Canvas/GameplayPanel/ExitButton", "click Canvas/PlayerInfoMenu/MainButton", "wait 0.5");
         Assert.Equal("MainMenu", EngineHost.CurrentScene);
         Until(() => rt.Got(".RTPeerDisconnect") != null, 5, "Rex told of our leave");
         Assert.Equal(".", repeated);
+        Assert.NotEqual(".", waited);
     }
 
     [Fact]

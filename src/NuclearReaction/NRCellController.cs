@@ -33,6 +33,7 @@ namespace NuclearReaction
         private int currentPlayer;
         private int currentPlayerColor;
         private bool shakeUp, lerpAtomCoroutineRunning, stopOldLerpAtomLoop;
+        private int lerpAtomRuns;
         private List<GameObject> cellAtoms = new List<GameObject>();
         private float rotationAmount, skipShakes, shakeAmount;
         private int[] rotationDirections = { 1, 1, 1 };
@@ -157,6 +158,8 @@ namespace NuclearReaction
         public void ResetCell()
         {
             StopAllCoroutines();
+            lerpAtomCoroutineRunning = false;
+            stopOldLerpAtomLoop = false;
             rotationAmount = 0;
             skipShakes = 0;
             shakeAmount = 0;
@@ -402,9 +405,10 @@ namespace NuclearReaction
             {
                 bool runThisloop = false;
                 // A newer run takes over from an older one. The new run raises stopOldLerpAtomLoop
-                // and marks itself with runThisloop. On its next frame the older run sees the flag
-                // without that mark, clears the flag and ends. Only the newer run keeps moving the
-                // atoms.
+                // and marks itself with runThisloop and its number. On its next frame an older run
+                // sees it is no longer the newest, clears the flag and ends. Only the newest run
+                // keeps moving the atoms.
+                int thisRun = ++lerpAtomRuns;
                 if (lerpAtomCoroutineRunning == true)
                 {
                     stopOldLerpAtomLoop = true;
@@ -463,7 +467,8 @@ namespace NuclearReaction
                     // exit before both runs write positions.
                     yield return null;
                     loopWorking = false;
-                    if (stopOldLerpAtomLoop==false || runThisloop)
+                    // A run also ends once a burst has taken atoms from the list it slides.
+                    if ((stopOldLerpAtomLoop==false || runThisloop) && thisRun == lerpAtomRuns && cellAtoms.Count >= totalCellAtoms)
                     {
                         for (int i = 0; i < totalCellAtoms; i++)
                         {
@@ -503,8 +508,11 @@ namespace NuclearReaction
                     }
                 }
 
-                // The flag is cleared by whichever run finishes, so a later call starts clean.
-                lerpAtomCoroutineRunning = false;
+                // The flag is cleared by the newest run when it ends, so a later call starts clean.
+                if (thisRun == lerpAtomRuns)
+                {
+                    lerpAtomCoroutineRunning = false;
+                }
             }
         }
 

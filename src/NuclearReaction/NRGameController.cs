@@ -356,7 +356,7 @@ namespace NuclearReaction
 				{
 					if (turnInformation[i].turnID == currentTurnID)
 					{
-						PlayerMoved(row, columb);
+						PlayerMoved(turnInformation[i].row, turnInformation[i].column);
 					}
 				}
 			}
@@ -1078,11 +1078,11 @@ namespace NuclearReaction
 		void IsDefeatedListener(int playerID, bool isDefeated)
 		{
 			Debug.Log("Connection Listener: " + playerID + " Player Defeated: " + isDefeated);
-			if (!isDefeated)
+			if (isDefeated)
 			{
 				int index = gameDetails.FindPlayerWithID(playerID);
 
-				if (!gameDetails.playerDetails[index].IsActive)
+				if (gameDetails.playerDetails[index].IsActive)
 				{
 					switch (gameDetails.gameType)
 					{
@@ -1306,7 +1306,7 @@ namespace NuclearReaction
 			Debug.Log("Remove Player Called: " + currentPlayer);
 		}
 
-		void FixedUpdate()
+		void Update()
 		{
 			if(Input.GetKeyUp(KeyCode.Escape))
 			{
