@@ -1,6 +1,8 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
+using System.Threading;
 using Xunit;
 
 // Starts the game as the host program does, each time with a prefs file of its own, keeps the
@@ -20,6 +22,9 @@ static class Play
         Console.SetError(Log);
         Host.Boot(prefsFile ?? NewPrefsFile());
         Host.Wait(0.2f);
+        // Analytics events are sent once the Firebase check, which ends off the main thread, has passed.
+        FieldInfo ready = typeof(AnalyticsManager).GetField("firebaseReady", BindingFlags.Instance | BindingFlags.NonPublic);
+        Assert.True(SpinWait.SpinUntil(() => (bool)ready.GetValue(AnalyticsManager.Instance()), 5000), "Firebase not ready");
     }
 
     // Runs commands as a player types them; a command that fails fails the test.
