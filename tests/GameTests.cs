@@ -4,7 +4,7 @@ using NuclearReaction;
 using UnityEngine;
 using Xunit;
 
-// Issue 3: the game started as the host starts it, played through its scenes as a player would.
+// The game started as the host starts it, played through its scenes as a player would.
 public class GameTests
 {
     const string Panel = "Canvas/LocalMultiplayerPanel/";
@@ -62,7 +62,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job1_SplashSendsAFirstLaunchToTheTutorialAndLaterOnesToTheMainMenu()
+    public void SplashSendsAFirstLaunchToTheTutorialAndLaterOnesToTheMainMenu()
     {
         string prefs = Play.NewPrefsFile();
         Play.Start(prefs);
@@ -76,7 +76,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job2_TutorialReplaysPresetsSwitchesThemAndLeavesForTheMainMenu()
+    public void TutorialReplaysPresetsSwitchesThemAndLeavesForTheMainMenu()
     {
         Play.Start();
         Play.Do("wait 1");
@@ -123,7 +123,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job3_LocalSetupShowsPanelsKeepsNamesSwapsColoursAndStartsTheGame()
+    public void LocalSetupShowsPanelsKeepsNamesSwapsColoursAndStartsTheGame()
     {
         OpenLocalPanel();
         Play.Do("set " + Panel + "PlayerCount 2");
@@ -148,7 +148,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job4_LocalGameIsPlayedToAWinnerAndContinuesToTheMainMenu()
+    public void LocalGameIsPlayedToAWinnerAndContinuesToTheMainMenu()
     {
         StartLocal("Ann", "Bob");
         Click("0/0");
@@ -178,7 +178,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job4_ExitDialogOpensFromTheButtonAndEscapeAndReturnsToTheMainMenu()
+    public void ExitDialogOpensFromTheButtonAndEscapeAndReturnsToTheMainMenu()
     {
         StartLocal("Ann", "Bob");
         Click("0/0");
@@ -195,7 +195,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job5_StreakBannersShowTheTierNameSoundAndRecordAndAHigherTierReplacesThem()
+    public void StreakBannersShowTheTierNameSoundAndRecordAndAHigherTierReplacesThem()
     {
         ClearRecords();
         Play.Start();
@@ -234,7 +234,7 @@ public class GameTests
     }
 
     [Fact]
-    public void Job6_ScreenshotsAreTakenListedPickedAndShared()
+    public void ScreenshotsAreTakenListedPickedAndShared()
     {
         ClearRecords();
         StartLocal("Ann", "Bob");

@@ -9,7 +9,7 @@ using UnityEngine.UI;
 using Xunit;
 using Panel = NRMenuManager.CurrentOpenPanel;
 
-// Issue 4: the MainMenu scene's panels and the Test scene, played through the host's commands.
+// The MainMenu scene's panels and the Test scene, played through the host's commands.
 public class MenuTests
 {
     const string Menu = "Canvas/MainMenu/", Profile = Menu + "ProfileButton/", Avatar = "Canvas/AvatarMenu/", Dialog = "Canvas/PlayerInfoMenu/",
