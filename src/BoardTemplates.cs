@@ -36,8 +36,6 @@ public class BoardTemplates : ScriptableObject
 
 		public GameDetails gameDetails;
 
-        private int tempCount;
-
         internal int FindPlayerWithID(int playerID)
         {
             for(int i=0; i<playerDetails.Count; i++)
@@ -78,11 +76,11 @@ public class BoardTemplates : ScriptableObject
 
         internal bool RemovePlayer(int playerId)
         {
-            for (int i = playerDetails.Count, j = 0; j < i; j++)
+            for (int i = 0; i < playerDetails.Count; i++)
             {
-                if (playerDetails[j].playerId == playerId)
+                if (playerDetails[i].playerId == playerId)
                 {
-                    playerDetails.RemoveAt(j);
+                    playerDetails.RemoveAt(i);
                     return true;
                 }
             }
@@ -96,9 +94,7 @@ public class BoardTemplates : ScriptableObject
 
         internal bool CheckPlayerExits(int currentPlayerID)
         {
-            tempCount = playerDetails.Count;
-
-            for (int i = 0; i < tempCount; i++)
+            for (int i = 0; i < playerDetails.Count; i++)
             {
                 if (playerDetails[i].playerId == currentPlayerID)
                 {
@@ -131,9 +127,9 @@ public class BoardTemplates : ScriptableObject
 
         internal Color GetGridColor(int currentPlayer)
         {
-            var option = FindPlayerWithID(currentPlayer);
+            int playerPosition = FindPlayerWithID(currentPlayer);
 
-            switch (playerDetails[option].playerColor)
+            switch (playerDetails[playerPosition].playerColor)
             {
                 case 0:
                     return gameDetails.gridRedColor;

@@ -102,8 +102,7 @@ public class GameDetails : ScriptableObject
     /// </summary>
     internal bool RemovePlayer(int playerId)
     {
-        int tempCount = playerDetails.Count;
-        for (int i = 0; i < tempCount; i++)
+        for (int i = 0; i < playerDetails.Count; i++)
         {
             if (playerDetails[i].playerId == playerId)
             {
@@ -123,13 +122,9 @@ public class GameDetails : ScriptableObject
         isHost = false;
         myID = -1;
     }
-    /// <summary>
-    /// Uses the shared tempCount field rather than a local.
-    /// </summary>
     internal bool CheckPlayerExits(int currentPlayerID)
     {
-        tempCount = playerDetails.Count;
-        for (int i = 0; i < tempCount; i++)
+        for (int i = 0; i < playerDetails.Count; i++)
         {
             if (playerDetails[i].playerId == currentPlayerID)
             {
@@ -160,7 +155,6 @@ public class GameDetails : ScriptableObject
         }
     }
 
-    int tempCount;
     /// <summary>
     /// Treats currentPlayer as a 1-based position, not a player id: 1 reads playerDetails[0].
     /// </summary>

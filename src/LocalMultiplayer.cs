@@ -18,10 +18,6 @@ public class LocalMultiplayer : MonoBehaviour
     public GameDetails gameDetails;
     public PlayerDetails playerDetails;
 
-    /// <summary>
-    /// Shared scratch counter, reassigned before each use.
-    /// </summary>
-    int tempInt = 0;
     int[] playerColorInt;
     string[] playerName;
 
@@ -29,11 +25,10 @@ public class LocalMultiplayer : MonoBehaviour
 
     public void Start()
     {
-       tempInt = playerColorDropdown.Length;
-       playerColorInt = new int[tempInt];
-       playerName = new string[tempInt];
+       playerColorInt = new int[playerColorDropdown.Length];
+       playerName = new string[playerColorDropdown.Length];
 
-        for (int i = 0; i < tempInt; i++)
+        for (int i = 0; i < playerColorDropdown.Length; i++)
         {
             // Player i starts with colour i, so every player begins with a distinct colour.
             playerColorInt[i] = i;
@@ -144,15 +139,13 @@ public class LocalMultiplayer : MonoBehaviour
     /// </summary>
     void ChangePlayerColor(int playerNumber, int newColor)
     {
-        tempInt = playerColorDropdown.Length;
-
-        for(int i = 0; i < tempInt; i++)
+        for(int i = 0; i < playerColorDropdown.Length; i++)
         {
             if (playerColorInt[i] == newColor)
             {
-                int tempInt2 = playerColorInt[playerNumber];
+                int oldColor = playerColorInt[playerNumber];
                 playerColorInt[playerNumber] = newColor;
-                playerColorInt[i] = tempInt2;
+                playerColorInt[i] = oldColor;
                 break;
             }
         }   
@@ -183,9 +176,7 @@ public class LocalMultiplayer : MonoBehaviour
 
     void RefreshColorDropdown()
     {
-        tempInt = playerColorDropdown.Length;
-
-        for (int i = 0; i < tempInt; i++)
+        for (int i = 0; i < playerColorDropdown.Length; i++)
         {
             playerColorDropdown[i].value = playerColorInt[i];
 
@@ -198,9 +189,7 @@ public class LocalMultiplayer : MonoBehaviour
 
     void RefreshPanel()
     {
-        tempInt = playerInfoPanels.Length;
-
-        for (int i = 0; i < tempInt; i++)
+        for (int i = 0; i < playerInfoPanels.Length; i++)
         {
             if (i < totalPlayerNumber)
             {

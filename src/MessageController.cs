@@ -51,7 +51,7 @@ public class MessageController : MonoBehaviour
         // give 3 rows and one blank. With no messages nothing is padded.
         for(int i = 0; ((i + totalMessage) % messageHoldPerGroup) != 0; i++)
         {
-            tempHolder = Instantiate(blackMessageHolder, horizontalGroup.transform);
+            Instantiate(blackMessageHolder, horizontalGroup.transform);
         }
     }
 
@@ -77,7 +77,7 @@ public class MessageController : MonoBehaviour
         // Same padding for emoticons, at smielyHoldPerGroup per row.
         for (int i = 0; ((i + totalMessage) % smielyHoldPerGroup) != 0; i++)
         {
-            tempHolder = Instantiate(blackSmielyHolder, horizontalGroup.transform);
+            Instantiate(blackSmielyHolder, horizontalGroup.transform);
         }
     }
 }

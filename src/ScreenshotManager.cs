@@ -41,7 +41,6 @@ public class ScreenshotManager : MonoBehaviour
     {
         int aspectRatioArrayLength = aspectRatio.Length;
         var cameraAspect = Camera.main.aspect;
-        var screenshotWidth = screenshotTextures[0].width;
 
         for (int i = 0; i < aspectRatioArrayLength; i++)
         {

@@ -33,9 +33,6 @@ public class ShopManager : MonoBehaviour
     int currentColor;
     int totalLength;
 
-    ParticleSystem tempParticleSystem;
-
-    float tempWaitTime;
     public void Awake()
     {
         // Instantiates every atom and blast once up front; browsing only toggles them active.
@@ -133,9 +130,8 @@ public class ShopManager : MonoBehaviour
     IEnumerator DisableBlastWithOver(GameObject particleSystemObject)
     {
         particleSystemObject.gameObject.SetActive(true);
-        tempParticleSystem = particleSystemObject.GetComponent<ParticleSystem>();
+        ParticleSystem tempParticleSystem = particleSystemObject.GetComponent<ParticleSystem>();
         tempParticleSystem.Play();
-        // The local shadows the tempWaitTime field.
         float tempWaitTime = tempParticleSystem.main.duration;
         yield return new WaitForSeconds(tempWaitTime);
         particleSystemObject.SetActive(false);

@@ -37,8 +37,6 @@ public class TextEffectManager : MonoBehaviour
     internal static string highestBurstName = string.Empty;
     internal static string highestSeriesName = string.Empty;
 
-    int tempInt = 0;
-
     IEnumerator StartWithDelay()
     {
         yield return new WaitForSeconds(1f);
@@ -66,17 +64,17 @@ public class TextEffectManager : MonoBehaviour
  
         currentBurstValue++;
   
-         tempInt = textEffectDetails.achievementType[0].achivementInfo.Length;
+        int tierCount = textEffectDetails.achievementType[0].achivementInfo.Length;
         Debug.Log("Add Burst Atom without Param ");
         Debug.Log("Current Burst Value: "+currentBurstValue);
-        for (int i = 0; i < tempInt; i++)
+        for (int i = 0; i < tierCount; i++)
         {
             if (textEffectDetails.achievementType[0].achivementInfo[i].achievementValue <= currentBurstValue)
             {
                
                 // The last index is checked before reading i + 1, so the lookahead never goes past
                 // the array.
-                if ((tempInt-1)==i)
+                if ((tierCount-1)==i)
                 {
                     StartCoroutine(MultiBurstCalled(i));
                     break;
@@ -95,12 +93,12 @@ public class TextEffectManager : MonoBehaviour
         // Unlike the overload without a parameter, this sets the count directly instead of adding
         // one.
         currentBurstValue = value;
-        tempInt = textEffectDetails.achievementType[0].achivementInfo.Length;
-        for (int i = 0; i < tempInt; i++)
+        int tierCount = textEffectDetails.achievementType[0].achivementInfo.Length;
+        for (int i = 0; i < tierCount; i++)
         {
             if (textEffectDetails.achievementType[0].achivementInfo[i].achievementValue <= currentBurstValue)
             {
-                if ((tempInt - 1) == i)
+                if ((tierCount - 1) == i)
                 {
                     StartCoroutine(MultiBurstCalled(i));
                     break;
@@ -158,12 +156,12 @@ public class TextEffectManager : MonoBehaviour
     public void AddSeriesAtom()
     {
         currentSeriesValue++;
-        tempInt = textEffectDetails.achievementType[1].achivementInfo.Length;
-        for (int i = 0; i < tempInt; i++)
+        int tierCount = textEffectDetails.achievementType[1].achivementInfo.Length;
+        for (int i = 0; i < tierCount; i++)
         {
             if (textEffectDetails.achievementType[1].achivementInfo[i].achievementValue <= currentSeriesValue)
             {              
-                if ((tempInt - 1) == i)
+                if ((tierCount - 1) == i)
                 {
                     StartCoroutine(SeriesBurstCalled(i));
                     break;
@@ -179,12 +177,12 @@ public class TextEffectManager : MonoBehaviour
     {
         currentSeriesValue = value;
         Debug.Log("Series Atom Called: "+currentSeriesValue);
-        tempInt = textEffectDetails.achievementType[1].achivementInfo.Length;
-        for (int i = 0; i < tempInt; i++)
+        int tierCount = textEffectDetails.achievementType[1].achivementInfo.Length;
+        for (int i = 0; i < tierCount; i++)
         {
             if (textEffectDetails.achievementType[1].achivementInfo[i].achievementValue <= currentSeriesValue)
             {
-               if ((tempInt - 1) == i)
+               if ((tierCount - 1) == i)
                 {
                     StartCoroutine(SeriesBurstCalled(i));
                     break;
