@@ -32,14 +32,14 @@ namespace NuclearReaction
 
         IEnumerator StopParticle()
         {
-            ParticleSystem[] array = gameObject.GetComponentsInChildren<ParticleSystem>();
-            int count = array.Length;
+            ParticleSystem[] particleSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
+            int count = particleSystems.Length;
 
             for (int i = 0; i < count; i++)
             {
                 // Stop halts emission but lets live particles finish. The 0.3 s wait lets them
                 // fade before the object is hidden and detached.
-                array[i].Stop();
+                particleSystems[i].Stop();
             }
 
             yield return new WaitForSeconds(0.3f);
@@ -56,8 +56,8 @@ namespace NuclearReaction
         /// </summary>
         internal GameObject ChangeAtomColor(int colourID)
         {
-            ParticleSystem[] array = gameObject.GetComponentsInChildren<ParticleSystem>();
-            int count = array.Length;
+            ParticleSystem[] particleSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
+            int count = particleSystems.Length;
 
             if (atomDetails.atomsColor[colourID].hasTrail)
             {
@@ -72,16 +72,14 @@ namespace NuclearReaction
                 {
                     // Module structs write through to the particle system, so no reassignment is
                     // needed.
-                    var module = array[i].colorOverLifetime;
-                    Gradient tempGradient = atomDetails.atomsColor[colourID].particleColor[i].colorOverLifetime;
-
-                    module.color = tempGradient;
+                    var module = particleSystems[i].colorOverLifetime;
+                    module.color = atomDetails.atomsColor[colourID].particleColor[i].colorOverLifetime;
                 }
 
                 if (atomDetails.atomsColor[colourID].particleColor[i].changeStartColor)
                 {
-                    var newColor = array[i].main;
-                    newColor.startColor = atomDetails.atomsColor[colourID].particleColor[i].startColor;
+                    var main = particleSystems[i].main;
+                    main.startColor = atomDetails.atomsColor[colourID].particleColor[i].startColor;
                 }
             }
 
@@ -93,23 +91,21 @@ namespace NuclearReaction
         /// </summary>
         internal void ChangeBurstColor(int colourID)
         {
-            ParticleSystem[] array = gameObject.GetComponentsInChildren<ParticleSystem>();
-            int count = array.Length;
+            ParticleSystem[] particleSystems = gameObject.GetComponentsInChildren<ParticleSystem>();
+            int count = particleSystems.Length;
 
             for (int i = 0; i < count; i++)
             {
                 if (atomDetails.blastColor[colourID].particleColor[i].changeColorOverLifetime)
                 {
-                    var module = array[i].colorOverLifetime;
-                    Gradient tempGradient = atomDetails.blastColor[colourID].particleColor[i].colorOverLifetime;
-
-                    module.color = tempGradient;
+                    var module = particleSystems[i].colorOverLifetime;
+                    module.color = atomDetails.blastColor[colourID].particleColor[i].colorOverLifetime;
                 }
 
                 if (atomDetails.blastColor[colourID].particleColor[i].changeStartColor)
                 {
-                    var newColor = array[i].main;
-                    newColor.startColor = atomDetails.blastColor[colourID].particleColor[i].startColor;
+                    var main = particleSystems[i].main;
+                    main.startColor = atomDetails.blastColor[colourID].particleColor[i].startColor;
                 }
             }
         }

@@ -38,8 +38,7 @@ namespace NuclearReaction
         private float rotationAmount, skipShakes, shakeAmount;
         private int[] rotationDirections = { 1, 1, 1 };
         private static WaitForSeconds halfSecond = new WaitForSeconds(0.5f);
-        private int gridbackgroundLenght,tempSkipShake;
-        private GameObject tempObject;
+        private int shakeFramesSkipped;
 
         private void Awake()
         {
@@ -125,8 +124,8 @@ namespace NuclearReaction
             {
                 Vector3 finalPosition = zeroVector;
                 // Moves the holder only once every skipShakes+1 frames. With skipShakes 2,
-                // tempSkipShake counts 0, 1 and 2, and the holder flips on the third frame.
-                if (skipShakes <= tempSkipShake)
+                // shakeFramesSkipped counts 0, 1 and 2, and the holder flips on the third frame.
+                if (skipShakes <= shakeFramesSkipped)
                 {
                     // Alternates between +shakeAmount and -shakeAmount on x around the cell
                     // centre, so the holder never drifts.
@@ -142,11 +141,11 @@ namespace NuclearReaction
                         atomHolder.localPosition = finalPosition;
                         shakeUp = false;
                     }
-                    tempSkipShake = 0;
+                    shakeFramesSkipped = 0;
                 }
                 else
                 {
-                    tempSkipShake++;
+                    shakeFramesSkipped++;
                 }
             }
         }
@@ -297,7 +296,7 @@ namespace NuclearReaction
                     int atomsRequired = newTotalAtoms - cellAtoms.Count;
                     for (int i = 0; i < atomsRequired; i++)
                     {
-                        cellController.atomPool[atomType].TryGetNextObject(atomHolder.position, identityQuaternion, out tempObject);
+                        cellController.atomPool[atomType].TryGetNextObject(atomHolder.position, identityQuaternion, out GameObject tempObject);
                         tempObject.transform.parent = atomHolder.transform;
                         tempObject.transform.localPosition = zeroVector;
                         tempObject.transform.localRotation = identityQuaternion;
@@ -338,7 +337,7 @@ namespace NuclearReaction
                 int atomsRequired = newTotalAtoms - cellAtoms.Count;
                 for (int i = 0; i < atomsRequired; i++)
                 {
-                    alternateCellController.atomPool[atomType].TryGetNextObject(atomHolder.position, identityQuaternion, out tempObject);
+                    alternateCellController.atomPool[atomType].TryGetNextObject(atomHolder.position, identityQuaternion, out GameObject tempObject);
                     tempObject.transform.parent = atomHolder.transform;
                     tempObject.transform.localPosition = zeroVector;
                     tempObject.transform.localRotation = identityQuaternion;
@@ -657,8 +656,7 @@ namespace NuclearReaction
         /// </summary>
         public void ChangeGridColor(Color newColor)
         {
-            gridbackgroundLenght = gridBackground.Length;
-            for (int i = 0; i < gridbackgroundLenght; i++)
+            for (int i = 0; i < gridBackground.Length; i++)
             {
                 gridBackground[i].color = newColor;
             }
@@ -682,7 +680,7 @@ namespace NuclearReaction
                     {
                         // The blast type comes from the last atom in the list, so the list must
                         // not be empty here.
-                        cellController.blastPool[cellAtoms[cellAtoms.Count - 1].GetComponent<NRAtomController>().GetBlastID()].TryGetNextObject(zeroVector, identityQuaternion, out tempObject);
+                        cellController.blastPool[cellAtoms[cellAtoms.Count - 1].GetComponent<NRAtomController>().GetBlastID()].TryGetNextObject(zeroVector, identityQuaternion, out GameObject tempObject);
                         tempObject.transform.parent = atomHolder.transform;
                         tempObject.transform.localPosition = zeroVector;
                         tempObject.transform.localRotation = identityQuaternion;
@@ -715,7 +713,7 @@ namespace NuclearReaction
                     currentPlayerColor = burstColor;
                     if (alternateCellController.CheckGameOver() == false)
                     {
-                        alternateCellController.blastPool[cellAtoms[cellAtoms.Count - 1].GetComponent<NRAtomController>().GetBlastID()].TryGetNextObject(zeroVector, identityQuaternion, out tempObject);
+                        alternateCellController.blastPool[cellAtoms[cellAtoms.Count - 1].GetComponent<NRAtomController>().GetBlastID()].TryGetNextObject(zeroVector, identityQuaternion, out GameObject tempObject);
                         tempObject.transform.parent = atomHolder.transform;
                         tempObject.transform.localPosition = zeroVector;
                         tempObject.transform.localRotation = identityQuaternion;
