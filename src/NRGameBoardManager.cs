@@ -103,13 +103,6 @@ public class NRGameBoardManager : MonoBehaviour
 
     Dictionary<GridLocation, NRCellController> cellDictionary = new Dictionary<GridLocation, NRCellController>();
 
-    /// <summary>
-    /// Shared scratch reference reused for every cell lookup.
-    /// </summary>
-    private static NRCellController commonGridCellScript = null;
-
-    private NRCellController tempGridCellScript;
-
     List<GridLocation> burstLocationList = new List<GridLocation>();
 
     List<GridMovementLocation> addAtomMovementList = new List<GridMovementLocation>();
@@ -129,8 +122,6 @@ public class NRGameBoardManager : MonoBehaviour
     private bool[] playerAtomsExists;
 
     private bool moveInProgress;
-
-    private GridLocation tempGridLocation = new GridLocation();
 
     internal static Vector3 zeroVector = Vector3.zero;
 
@@ -296,15 +287,15 @@ public class NRGameBoardManager : MonoBehaviour
                 // player is 1-based while playerDetails is 0-based, hence the minus one.
                 int initColor = boardTempDetail.boardDetails[PresetNumber].playerDetails[boardTempDetail.boardDetails[PresetNumber].InitialCellConfiguration[initialConfigIndex].player - 1].playerColor;
                 int atomType = boardTempDetail.boardDetails[PresetNumber].playerDetails[boardTempDetail.boardDetails[PresetNumber].InitialCellConfiguration[initialConfigIndex].player - 1].atomType;
-                cellDictionary.TryGetValue(new GridLocation(initRow, initCol), out commonGridCellScript);
+                cellDictionary.TryGetValue(new GridLocation(initRow, initCol), out NRCellController gridCellScript);
 
                 // SetCell runs before AddAtom so the cell knows its position and limit before
                 // atoms are added.
-                commonGridCellScript.SetCell(initRow, initCol, gridLayout[initRow, initCol].maxValue);
+                gridCellScript.SetCell(initRow, initCol, gridLayout[initRow, initCol].maxValue);
 
                 gridLayout[initRow, initCol].currentValue = initVal;
                 gridLayout[initRow, initCol].player = initPlayer;
-                commonGridCellScript.AddAtom(initVal, initColor, atomType);
+                gridCellScript.AddAtom(initVal, initColor, atomType);
                 yield return null;
             }
 
@@ -415,9 +406,9 @@ public class NRGameBoardManager : MonoBehaviour
                         gridLayout[rowIndex, columnIndex].maxValue = 4;
                     }
                 }
-                cellDictionary.TryGetValue(new GridLocation(rowIndex, columnIndex), out commonGridCellScript);
+                cellDictionary.TryGetValue(new GridLocation(rowIndex, columnIndex), out NRCellController gridCellScript);
 
-                commonGridCellScript.SetCell(rowIndex, columnIndex, gridLayout[rowIndex, columnIndex].maxValue);
+                gridCellScript.SetCell(rowIndex, columnIndex, gridLayout[rowIndex, columnIndex].maxValue);
             }
         }
     }
@@ -426,32 +417,32 @@ public class NRGameBoardManager : MonoBehaviour
     {
         int numberOfPlayers = playerCount;
         int numberOfAtomTypes = cellDetails.atomDetails.Length;
-        int[] pollingAmount = new int[numberOfAtomTypes];
+        int[] poolingAmount = new int[numberOfAtomTypes];
         for (int atomTypeIndex = 0; atomTypeIndex < numberOfAtomTypes; atomTypeIndex++)
         {
-            pollingAmount[atomTypeIndex] = 0;
+            poolingAmount[atomTypeIndex] = 0;
         }
 
         // Each player adds 20 objects to the pool of their atom type, so two players on the same
         // type give that pool 40 and unused types get 0.
         for (int playerIndex = 0; playerIndex < numberOfPlayers; playerIndex++)
         {
-            pollingAmount[boardTempDetail.boardDetails[PresetNumber].playerDetails[playerIndex].atomType] =
-                pollingAmount[boardTempDetail.boardDetails[PresetNumber].playerDetails[playerIndex].atomType] + 20;
+            poolingAmount[boardTempDetail.boardDetails[PresetNumber].playerDetails[playerIndex].atomType] =
+                poolingAmount[boardTempDetail.boardDetails[PresetNumber].playerDetails[playerIndex].atomType] + 20;
         }
         for (int atomTypeIndex = 0; atomTypeIndex < numberOfAtomTypes; atomTypeIndex++)
         {
             atomPool.Add(EZObjectPools.EZObjectPool.CreateObjectPool(
                 cellDetails.atomDetails[atomTypeIndex].atomPrefab,
                 cellDetails.atomDetails[atomTypeIndex].atomPrefab.name,
-                pollingAmount[atomTypeIndex],
+                poolingAmount[atomTypeIndex],
                 true,
                 true,
                 false));
             blastPool.Add(EZObjectPools.EZObjectPool.CreateObjectPool(
                 cellDetails.atomDetails[atomTypeIndex].blastPrefab,
                 cellDetails.atomDetails[atomTypeIndex].blastPrefab.name,
-                pollingAmount[atomTypeIndex],
+                poolingAmount[atomTypeIndex],
                 true,
                 true,
                 false));
@@ -470,8 +461,7 @@ public class NRGameBoardManager : MonoBehaviour
         {
             playerTurnDict.Add(boardTempDetail.boardDetails[PresetNumber].playerDetails[boardPlayerDetailsIndex].turnNumber, boardPlayerDetailsIndex);
         }
-        int hostDetailPosition = -1;
-        hostDetailPosition = 1;
+        int hostDetailPosition = 1;
 
         int currentTurn = -1;
         if (hostDetailPosition != -1)
@@ -522,15 +512,15 @@ public class NRGameBoardManager : MonoBehaviour
 
         for (int playerIndex = 0; playerIndex < playerCount; playerIndex++)
         {
-            int t = boardTempDetail.boardDetails[PresetNumber].FindPlayerWithID((int)playerIndex + 1);
+            int playerPosition = boardTempDetail.boardDetails[PresetNumber].FindPlayerWithID(playerIndex + 1);
             if (currentPlayer == playerIndex + 1)
             {
-                playerPanels[boardTempDetail.boardDetails[PresetNumber].playerDetails[t].panelPosition].SetTimmerActive(true);
-                timmerCoroutine = StartCoroutine(StartWaitTimmer(boardTempDetail.boardDetails[PresetNumber].playerDetails[t].panelPosition));
+                playerPanels[boardTempDetail.boardDetails[PresetNumber].playerDetails[playerPosition].panelPosition].SetTimmerActive(true);
+                timmerCoroutine = StartCoroutine(StartWaitTimmer(boardTempDetail.boardDetails[PresetNumber].playerDetails[playerPosition].panelPosition));
             }
             else
             {
-                playerPanels[boardTempDetail.boardDetails[PresetNumber].playerDetails[t].panelPosition].SetTimmerActive(false);
+                playerPanels[boardTempDetail.boardDetails[PresetNumber].playerDetails[playerPosition].panelPosition].SetTimmerActive(false);
             }
         }
     }
@@ -606,9 +596,9 @@ public class NRGameBoardManager : MonoBehaviour
         inProgressPlayerTurnIndex = boardTempDetail.boardDetails[PresetNumber].FindPlayerWithID(currentPlayer);
         gridLayout[row, column].player = currentPlayer;
         gridLayout[row, column].currentValue = gridLayout[row, column].currentValue + 1;
-        cellDictionary.TryGetValue(new GridLocation(row, column), out commonGridCellScript);
+        cellDictionary.TryGetValue(new GridLocation(row, column), out NRCellController gridCellScript);
 
-        commonGridCellScript.AddAtom(gridLayout[row, column].currentValue, boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].playerColor, boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].atomType);
+        gridCellScript.AddAtom(gridLayout[row, column].currentValue, boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].playerColor, boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].atomType);
         // A cell bursts once it reaches its neighbour count.
         if (gridLayout[row, column].currentValue >= gridLayout[row, column].maxValue)
         {
@@ -643,10 +633,10 @@ public class NRGameBoardManager : MonoBehaviour
         else
         {
             CheckGrids();
-            bool isGameOver = false;
+            bool nextPlayerFound = false;
             // Advances, wrapping from playerCount back to 1, until a player who still has atoms or
             // is not defeated is found.
-            while (!isGameOver)
+            while (!nextPlayerFound)
             {
                 if (playerCount == currentPlayer)
                 {
@@ -660,7 +650,7 @@ public class NRGameBoardManager : MonoBehaviour
                 }
                 if (playerAtomsExists[currentPlayer - 1] || !(boardTempDetail.boardDetails[PresetNumber].playerDetails[boardTempDetail.boardDetails[PresetNumber].FindPlayerWithID(currentPlayer)].IsDefeated))
                 {
-                    isGameOver = true;
+                    nextPlayerFound = true;
                     break;
                 }
             }
@@ -732,9 +722,9 @@ public class NRGameBoardManager : MonoBehaviour
     /// </summary>
     void BurstCell(int row, int column)
     {
-        cellDictionary.TryGetValue(new GridLocation(row, column), out commonGridCellScript);
+        cellDictionary.TryGetValue(new GridLocation(row, column), out NRCellController gridCellScript);
 
-        commonGridCellScript.BurstAtom(boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].playerColor);
+        gridCellScript.BurstAtom(boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].playerColor);
 
         if (row != 0)
         {
@@ -773,18 +763,13 @@ public class NRGameBoardManager : MonoBehaviour
             atomList.Clear();
             for (int i = 0; i < childCount; i++)
             {
-                tempGridLocation.row = addAtomMovementList[i].inititalLocation.row;
-                tempGridLocation.column = addAtomMovementList[i].inititalLocation.column;
-                cellDictionary.TryGetValue(tempGridLocation, out tempGridCellScript);
-                atomList.Add(tempGridCellScript.RemoveAtomFromCell());
+                cellDictionary.TryGetValue(addAtomMovementList[i].inititalLocation, out NRCellController gridCellScript);
+                atomList.Add(gridCellScript.RemoveAtomFromCell());
             }
             for (int i = 0; i < childCount; i++)
             {
-                tempGridLocation.row = addAtomMovementList[i].finalLocation.row;
-                tempGridLocation.column = addAtomMovementList[i].finalLocation.column;
-
-                cellDictionary.TryGetValue(tempGridLocation, out tempGridCellScript);
-                tempGridCellScript.AddBurstAtom(atomList[i], boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].playerColor);
+                cellDictionary.TryGetValue(addAtomMovementList[i].finalLocation, out NRCellController gridCellScript);
+                gridCellScript.AddBurstAtom(atomList[i], boardTempDetail.boardDetails[PresetNumber].playerDetails[inProgressPlayerTurnIndex].playerColor);
             }
             // Cleared after each wave so the next wave's moves are not replayed.
             addAtomMovementList.Clear();

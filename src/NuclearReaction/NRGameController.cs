@@ -104,9 +104,7 @@ namespace NuclearReaction
 		internal int maxCell;
 		internal int highestMaxAtoms;
 		private bool customScreenshot = false;
-		private static NRCellController commonGridCellScript = null;
 		private int currentMaxAtoms;
-		private int tempInt = 0;
 		private int currentTurnNumber = 0;
 		private int currentTurnID;
 
@@ -144,11 +142,8 @@ namespace NuclearReaction
 		private int currentPanelIndex = -1;
 		private float pitchIncrement;
 		private List<GameObject> atomList = new List<GameObject>();
-		private GridLocation tempGridLocation;
-		private NRCellController tempGridCellScript;
 
 		private List<GridLocation> tempList;
-		private Color tempColor;
 		private Coroutine timmerCoroutine;
 
 		public static CurrentOpenPanel currentMenuPosition;
@@ -641,12 +636,12 @@ namespace NuclearReaction
 			{
 				for (int column = 0; column < gridMaxColumn; column++)
 				{
-					cellDictionary.TryGetValue(new GridLocation(row, column), out commonGridCellScript);
+					cellDictionary.TryGetValue(new GridLocation(row, column), out NRCellController gridCellScript);
 
-					commonGridCellScript.SetCell(row, column, gridLayout[row, column].maxValue);
+					gridCellScript.SetCell(row, column, gridLayout[row, column].maxValue);
 					gridLayout[row, column].currentValue = (gridLayout[row, column].maxValue - 1);
 					gridLayout[row, column].player = 1;
-					commonGridCellScript.AddAtom(gridLayout[row, column].maxValue - 1, 0, 0);
+					gridCellScript.AddAtom(gridLayout[row, column].maxValue - 1, 0, 0);
 
 					yield return null;
 				}
@@ -716,8 +711,8 @@ namespace NuclearReaction
 						gridLayout[row, column].maxValue = 4;
 					}
 
-					cellDictionary.TryGetValue(new GridLocation(row, column), out commonGridCellScript);
-					commonGridCellScript.SetCell(row, column, gridLayout[row, column].maxValue);
+					cellDictionary.TryGetValue(new GridLocation(row, column), out NRCellController gridCellScript);
+					gridCellScript.SetCell(row, column, gridLayout[row, column].maxValue);
 				}
 			}
 		}
@@ -784,8 +779,8 @@ namespace NuclearReaction
 			gridLayout[row, column].player = currentPlayer;
 			gridLayout[row, column].currentValue++;
 
-			cellDictionary.TryGetValue(new GridLocation(row, column), out commonGridCellScript);
-			commonGridCellScript.AddAtom(gridLayout[row, column].currentValue, gameDetails.playerDetails[inProgressPlayerTurnIndex].playerColor, gameDetails.playerDetails[inProgressPlayerTurnIndex].atomType);
+			cellDictionary.TryGetValue(new GridLocation(row, column), out NRCellController gridCellScript);
+			gridCellScript.AddAtom(gridLayout[row, column].currentValue, gameDetails.playerDetails[inProgressPlayerTurnIndex].playerColor, gameDetails.playerDetails[inProgressPlayerTurnIndex].atomType);
 
 			if (gridLayout[row, column].currentValue >= gridLayout[row, column].maxValue)
 			{
@@ -834,8 +829,8 @@ namespace NuclearReaction
 
 		void BurstCell(int row, int column)
 		{
-			cellDictionary.TryGetValue(new GridLocation(row, column), out commonGridCellScript);
-			commonGridCellScript.BurstAtom(gameDetails.playerDetails[inProgressPlayerTurnIndex].playerColor);
+			cellDictionary.TryGetValue(new GridLocation(row, column), out NRCellController gridCellScript);
+			gridCellScript.BurstAtom(gameDetails.playerDetails[inProgressPlayerTurnIndex].playerColor);
 
 			if (row != 0)
 			{
@@ -894,14 +889,10 @@ namespace NuclearReaction
 
 				for (int i = 0; i < addAtomMovementListLength; i++)
 				{
-					tempGridLocation.row = addAtomMovementList[i].inititalLocation.row;
-					tempGridLocation.column = addAtomMovementList[i].inititalLocation.column;
-					cellDictionary.TryGetValue(tempGridLocation, out tempGridCellScript);
-					atomList.Add(tempGridCellScript.RemoveAtomFromCell());
-					tempGridLocation.row = addAtomMovementList[i].finalLocation.row;
-					tempGridLocation.column = addAtomMovementList[i].finalLocation.column;
-					cellDictionary.TryGetValue(tempGridLocation, out tempGridCellScript);
-					tempGridCellScript.AddBurstAtom(atomList[i], gameDetails.playerDetails[inProgressPlayerTurnIndex].playerColor);
+					cellDictionary.TryGetValue(addAtomMovementList[i].inititalLocation, out NRCellController gridCellScript);
+					atomList.Add(gridCellScript.RemoveAtomFromCell());
+					cellDictionary.TryGetValue(addAtomMovementList[i].finalLocation, out gridCellScript);
+					gridCellScript.AddBurstAtom(atomList[i], gameDetails.playerDetails[inProgressPlayerTurnIndex].playerColor);
 				}
 
 				addAtomMovementList.Clear();
@@ -1154,7 +1145,7 @@ namespace NuclearReaction
 
 		private void ChangeGridColor()
 		{
-			tempColor = gameDetails.GetGridColor(currentPlayer);
+			Color tempColor = gameDetails.GetGridColor(currentPlayer);
 			foreach (KeyValuePair<GridLocation, NRCellController> kvp in cellDictionary)
 			{
 				kvp.Value.ChangeGridColor(tempColor);
@@ -1215,9 +1206,9 @@ namespace NuclearReaction
 		public void ExitMenu()
 		{
 			Debug.Log("Exit Button Clicked");
-			PlayerInfoManager.lastMenuInt = 0;
+			PlayerInfoManager.lastMenuInt = (int)CurrentOpenPanel.Gameplay;
 			infoManager.DisplayInfo("Exit Game", "Do you want to exit game and go back to main menu?",
-									"Exit", PlayerInfoManager.PlayerOptions.GoToMainMenu, 0);
+									"Exit", PlayerInfoManager.PlayerOptions.GoToMainMenu, (int)CurrentOpenPanel.Gameplay);
 		}
 
 		void MoveToNextPlayer()
@@ -1231,9 +1222,9 @@ namespace NuclearReaction
 			else
 			{
 				CheckGrids();
-				bool checkDidShuffle = false;
+				bool nextPlayerFound = false;
 
-				while (!checkDidShuffle)
+				while (!nextPlayerFound)
 				{
 					if (totalPlayers == currentPlayer)
 					{
@@ -1247,7 +1238,7 @@ namespace NuclearReaction
 
 					if (playerAtomsExists[currentPlayer - 1] || !gameDetails.playerDetails[gameDetails.FindPlayerWithID(currentPlayer)].IsDefeated)
 					{
-						checkDidShuffle = true;
+						nextPlayerFound = true;
 					}
 				}
 
@@ -1272,16 +1263,16 @@ namespace NuclearReaction
 			}
 			for (int i = 0; i < totalPlayers; i++)
 			{
-				int temp = gameDetails.FindPlayerWithID(i + 1);
+				int playerPosition = gameDetails.FindPlayerWithID(i + 1);
 
 				if (currentPlayer == i + 1)
 				{
-					playerPanels[gameDetails.playerDetails[temp].panelPosition].SetTimmerActive(true);
-					timmerCoroutine = StartCoroutine(StartWaitTimmer(gameDetails.playerDetails[temp].panelPosition));
+					playerPanels[gameDetails.playerDetails[playerPosition].panelPosition].SetTimmerActive(true);
+					timmerCoroutine = StartCoroutine(StartWaitTimmer(gameDetails.playerDetails[playerPosition].panelPosition));
 				}
 				else
 				{
-					playerPanels[gameDetails.playerDetails[temp].panelPosition].SetTimmerActive(false);
+					playerPanels[gameDetails.playerDetails[playerPosition].panelPosition].SetTimmerActive(false);
 				}
 			}
 		}
@@ -1313,9 +1304,9 @@ namespace NuclearReaction
 				switch(currentMenuPosition)
 				{
 					case CurrentOpenPanel.Gameplay:
-						PlayerInfoManager.lastMenuInt = 0;
+						PlayerInfoManager.lastMenuInt = (int)CurrentOpenPanel.Gameplay;
 						infoManager.DisplayInfo("Exit Game", "Do you want to exit game and go back to main menu?",
-										"Exit", PlayerInfoManager.PlayerOptions.GoToMainMenu, 0);
+										"Exit", PlayerInfoManager.PlayerOptions.GoToMainMenu, (int)CurrentOpenPanel.Gameplay);
 						break;
 
 					case CurrentOpenPanel.SelectScreenshot:
