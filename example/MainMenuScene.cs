@@ -15,7 +15,7 @@ public static class MainMenuScene
 
     public static void Build()
     {
-        // The camera starts on the dark colour: NRMenuManager's menuColorEnabled starts true.
+        // The camera starts on the dark colour: NRMenuManager's menuColorDisabled starts true.
         Camera camera = new GameObject("Main Camera", typeof(Camera)).GetComponent<Camera>();
         camera.gameObject.tag = "MainCamera";
         camera.backgroundColor = new Color32(7, 28, 52, 255);

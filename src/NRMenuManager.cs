@@ -86,7 +86,7 @@ public class NRMenuManager : MonoBehaviour {
     private readonly Color32 disabledBackgroundColor = new Color32(7, 28, 52, 255);
     private readonly Color32 enabledBackgroundColor = new Color32(68, 146, 225, 255);
     private bool timerRunning = false;
-    private bool menuColorEnabled = true;
+    private bool menuColorDisabled = true;
 
     public ParticleSystem[] playerColorSelectPS;
 
@@ -95,8 +95,8 @@ public class NRMenuManager : MonoBehaviour {
     #region Buttons
 
     public void ToggleButton(bool toggle) {
-        for (int i = disableUntilInternetAvailable.Length, j = 0; j < i; j++)
-            disableUntilInternetAvailable[j].interactable = toggle;
+        for (int i = 0; i < disableUntilInternetAvailable.Length; i++)
+            disableUntilInternetAvailable[i].interactable = toggle;
     }
 
     public void CheckInternetConnection() {
@@ -226,7 +226,7 @@ public class NRMenuManager : MonoBehaviour {
                     break;
 
                 case CurrentOpenPanel.MainMenu:
-                    infoManager.DisplayInfo("Quit Game", "Do you want to quit the game?", "Exit", PlayerInfoManager.PlayerOptions.ExitGame, 7);
+                    infoManager.DisplayInfo("Quit Game", "Do you want to quit the game?", "Exit", PlayerInfoManager.PlayerOptions.ExitGame, (int)CurrentOpenPanel.MainMenu);
                     break;
 
                 case CurrentOpenPanel.AvatarMenu:
@@ -323,18 +323,18 @@ public class NRMenuManager : MonoBehaviour {
     }
 
     /// <summary>
-    /// menuColorEnabled is the inverse of its name: true means the disabled colour is already
-    /// showing. The two methods toggle it so each fade runs only once per change.
+    /// menuColorDisabled is true while the disabled colour is showing. The two methods toggle it
+    /// so each fade runs only once per change.
     /// </summary>
     public void MenuDisabled() {
-        if (!menuColorEnabled) {
+        if (!menuColorDisabled) {
             StartCoroutine(CameraColorChange(enabledBackgroundColor, disabledBackgroundColor, 0.3f, 8));
-            menuColorEnabled = true;
+            menuColorDisabled = true;
         }
     }
 
     public void DisplayInDevelopementMessage() {
-        infoManager.DisplayInfo("In Developement", "Sorry :( \n\n This feature is currently in developement", "Back", PlayerInfoManager.PlayerOptions.DisplayMessage, 7);
+        infoManager.DisplayInfo("In Developement", "Sorry :( \n\n This feature is currently in developement", "Back", PlayerInfoManager.PlayerOptions.DisplayMessage, (int)CurrentOpenPanel.MainMenu);
     }
 
     /// <summary>
@@ -358,9 +358,9 @@ public class NRMenuManager : MonoBehaviour {
     }
 
     public void MenuEnabled() {
-        if (menuColorEnabled) {
+        if (menuColorDisabled) {
             StartCoroutine(CameraColorChange(disabledBackgroundColor, enabledBackgroundColor, 0.3f, 8));
-            menuColorEnabled = false;
+            menuColorDisabled = false;
         }
     }
 

@@ -115,7 +115,7 @@ public class OnlineMultiplayerManager : MonoBehaviour {
 
     #endregion //Play with Friends
 
-    private int turnCount, tempCount;
+    private int turnCount;
 
     // Use this for initialization
     private void Start() {
@@ -174,7 +174,7 @@ public class OnlineMultiplayerManager : MonoBehaviour {
         while (totalWaitTime > 0) {
             yield return waitForOneSecond;
             totalWaitTime -= 1;
-            ((TMP_Text)timmerText).text = ShowTime(totalWaitTime);
+            timmerText.text = ShowTime(totalWaitTime);
         }
         // The loop only exits at 0, so analytics always receives 0 here.
         AnalyticsManager.Instance().SearchNotFound(totalWaitTime, gameDetails.gameType, gameDetails.totalPlayerCount);
@@ -229,11 +229,11 @@ public class OnlineMultiplayerManager : MonoBehaviour {
                 break;
         }
         // The player selection only opens when GameSparks is both authenticated and available.
-        // Otherwise an info dialog is shown, with 7 passed as the last menu.
+        // Otherwise an info dialog is shown, with the main menu passed as the last menu.
         if (GS.Authenticated && GS.Available) {
             DoozyUI.UIManager.ShowUiElement("SelectPlayer", "Nuclear Reaction");
         } else {
-            infoManager.DisplayInfo("Internet Connection not available", "Please check your internet connection", "Close", PlayerInfoManager.PlayerOptions.DisplayMessage, 7);
+            infoManager.DisplayInfo("Internet Connection not available", "Please check your internet connection", "Close", PlayerInfoManager.PlayerOptions.DisplayMessage, (int)NRMenuManager.CurrentOpenPanel.MainMenu);
         }
     }
 
@@ -294,8 +294,8 @@ public class OnlineMultiplayerManager : MonoBehaviour {
             case 1:
                 // An empty join code is not sent as the room code.
                 if (!string.IsNullOrEmpty(PWFCJoinRoomInputField.text)) {
-                    Debug.Log("Start Game Code: " + PWFCJoinRoomInputField.text.ToString() + "\nTotal Player Count: " + gameDetails.totalPlayerCount);
-                    GameSparksManager.Instance().FindPlayers(gameDetails.totalPlayerCount, PWFCJoinRoomInputField.text.ToString());
+                    Debug.Log("Start Game Code: " + PWFCJoinRoomInputField.text + "\nTotal Player Count: " + gameDetails.totalPlayerCount);
+                    GameSparksManager.Instance().FindPlayers(gameDetails.totalPlayerCount, PWFCJoinRoomInputField.text);
                     StartGameWithCodeCommon();
                 }
                 break;
@@ -451,7 +451,6 @@ public class OnlineMultiplayerManager : MonoBehaviour {
     }
 
     private string[] EditorSpliter(string string2Split) {
-        string[] split = string2Split.Split(':');
-        return split;
+        return string2Split.Split(':');
     }
 }
