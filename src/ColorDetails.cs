@@ -15,18 +15,18 @@ public class ColorDetails : ScriptableObject
     {
         Debug.Log("GetRandomColor Called");
         
-        foreach (var color in Enum.GetValues(typeof(ColorType)))
+        foreach (ColorType color in Enum.GetValues(typeof(ColorType)))
         {
-            bool check = false;
+            bool alreadySelected = false;
             for(int c1 = 0; c1 < selectedColor.Count; c1++)
             {
-                if (selectedColor[c1] == (ColorType)color)
-                    check = true;
+                if (selectedColor[c1] == color)
+                    alreadySelected = true;
             }
-            if (!check)
+            if (!alreadySelected)
             {
-                selectedColor.Add((ColorType)color);
-                return (ColorType)color;
+                selectedColor.Add(color);
+                return color;
             }
         }
         // When all four are taken, Red is returned without being recorded.

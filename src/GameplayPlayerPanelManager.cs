@@ -40,9 +40,9 @@ public class GameplayPlayerPanelManager : MonoBehaviour
         GetComponent<Image>().color = panelColor;
         timeBar.gameObject.SetActive(false);
     }
-    internal void SetPanelwithAvatar(string name, Color panelColor, Sprite avatarImage, Sprite flagImage,int playerIDString)
+    internal void SetPanelwithAvatar(string name, Color panelColor, Sprite avatarImage, Sprite flagImage,int newPlayerID)
     {
-        playerID = playerIDString;
+        playerID = newPlayerID;
         playerImageHolder.SetActive(true);
         onlyPlayerNameText.text = string.Empty;
         GetComponent<Image>().color = panelColor;

@@ -206,8 +206,8 @@ public class NRGoogleSerivesManager : MonoBehaviour {
     // if sender exists return the name of the sender
     // Assign the text of googlePlayConnected to the message received and the senders name
     private void OnGCDataReceived(GP_RTM_Network_Package package) {
-        UTF8Encoding decoded_string = new UTF8Encoding();
-        string message = decoded_string.GetString(package.buffer);
+        UTF8Encoding encoding = new UTF8Encoding();
+        string message = encoding.GetString(package.buffer);
         string who = package.participantId;
         // The sender falls back to the raw participant id when either the participant or its
         // player record can't be found.

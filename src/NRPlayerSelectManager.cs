@@ -19,11 +19,11 @@ public class NRPlayerSelectManager : MonoBehaviour {
     /// for PlayWithFriends.
     /// </summary>
     private void OnEnable() {
-        for (int i = checkImages.Length, j = 0; j < i; j++) {
-            if (j == 0)
-                checkImages[j].enabled = true;
+        for (int i = 0; i < checkImages.Length; i++) {
+            if (i == 0)
+                checkImages[i].enabled = true;
             else
-                checkImages[j].enabled = false;
+                checkImages[i].enabled = false;
         }
         if (PlayWithFriendsGO != null) {
             switch (gameDetails.gameType) {
@@ -46,11 +46,11 @@ public class NRPlayerSelectManager : MonoBehaviour {
     }
 
     public void SetPanel() {
-        for (int i = checkImages.Length, j = 0; j < i; j++) {
-            if (j == 0)
-                checkImages[j].enabled = true;
+        for (int i = 0; i < checkImages.Length; i++) {
+            if (i == 0)
+                checkImages[i].enabled = true;
             else
-                checkImages[j].enabled = false;
+                checkImages[i].enabled = false;
         }
         if (PlayWithFriendsGO != null) {
             switch (gameDetails.gameType) {
@@ -76,11 +76,11 @@ public class NRPlayerSelectManager : MonoBehaviour {
     /// </summary>
     public void CheckOption(int selectedOption) {
         optionInt = selectedOption;
-        for (int i = checkImages.Length, j = 0; j < i; j++) {
-            if (selectedOption == j)
-                checkImages[j].enabled = true;
+        for (int i = 0; i < checkImages.Length; i++) {
+            if (selectedOption == i)
+                checkImages[i].enabled = true;
             else
-                checkImages[j].enabled = false;
+                checkImages[i].enabled = false;
         }
     }
 
